@@ -1,0 +1,60 @@
+using Quasar;
+using Quasar.Meshes.Text;
+using Microsoft.Xna.Framework;
+using AvatAAAH.Logic.Stage;
+using Quasar.GameUtils.Template;
+using Quasar.Meshes.Material;
+using Quasar.Language;
+using Quasar.Audios.EventAudio;
+using Microsoft.Xna.Framework.Audio;
+using Quasar.Global;
+
+namespace AvatAAAH.Items.Game.HUD {
+    class HurryUpItem : RenderItem {
+        private TextMesh warning;
+        private Stage stage;
+        private GroupedAudio hurryVoice;
+
+        public HurryUpItem(Stage stage) {
+            this.stage = stage;
+            warning = new TextMesh(GameTemplate.TitleFont, new TextDrawProperties(HorizontalAlignment.Center), 64,
+                true);
+            addMesh(warning);
+            Visible = false;
+            hurryVoice = new GroupedAudio();
+            hurryVoice.AddAudio(SoundEffectManager.SoundEffects["Voices/HurryUp1"]);
+            hurryVoice.AddAudio(SoundEffectManager.SoundEffects["Voices/HurryUp2"]);
+        }
+
+        protected override void DoUpdate() {
+            Visible = false;
+            if (stage.JumpManager.JumpState == JumpManager.States.WaveInExecution) {
+                int timeUntil = 18000 - (int)stage.Timer.TimeSince(stage.JumpManager.StateChangeTime);
+                if (timeUntil <= 5000) {
+                    bool onRope = false;
+                    foreach (Player player in stage.Players) {
+                        if (player is LocalPlayer && player.State == Player.PlayerStates.OnRope) {
+                            onRope = true;
+                            break;
+                        }
+                    }
+                    if (onRope) {
+                        warning.StringBuilder.Length = 0;
+                        warning.StringBuilder.Append(
+                            LanguageManager.Strings.HURRY_UP.Translate());
+                        Visible = true;
+                    }
+                }
+            }
+            base.DoUpdate();
+        }
+
+        public override void Dispose() {
+            if (hurryVoice != null) {
+                hurryVoice.Dispose();
+                hurryVoice = null;
+            }
+            base.Dispose();
+        }
+    }
+}

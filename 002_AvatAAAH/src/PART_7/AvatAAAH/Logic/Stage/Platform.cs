@@ -1,0 +1,73 @@
+using System;
+using Quasar.Items.Game;
+using Microsoft.Xna.Framework;
+using Quasar.Items.Stage;
+using Quasar.Items.Game.Stage;
+using Quasar.Global;
+using Quasar.Offspring;
+using Quasar.Shaders;
+using Microsoft.Xna.Framework.Graphics;
+using Quasar.Offspring.Triggers;
+using Quasar.Behaviours;
+using Quasar.Offspring.Offspring_Damage;
+using Quasar.Offspring.Behaviours;
+using AvatAAAH.Items.Stage.Interactive;
+
+namespace AvatAAAH.Logic.Stage
+{
+    class Platform
+    {
+        private Stage stage;
+        private float width;
+        private Vector2 position;
+
+        public Stage Stage
+        {
+            get { return stage; }
+        }
+
+        public Platform(Stage stage, Vector2 position, float width)
+        {
+            this.stage = stage;
+            this.position = position;
+            this.width = width;
+        }
+
+        public float Width
+        {
+            get { return width; }
+        }
+
+        public float JumpPoint
+        {
+            get { return position.X + width * 0.5f - 0.25f; }
+        }
+
+        public float Left
+        {
+            get { return position.X - width * 0.5f; }
+        }
+
+        public float Right
+        {
+            get { return position.X + width * 0.5f; }
+        }
+
+        public Vector2 Position
+        {
+            get { return position; }
+        }
+
+        public LandLevels LandLevel(float positionX)
+        {
+            float offset = Math.Abs(positionX - position.X);
+            if (offset >= width * 0.5f - 0.15f)
+                return LandLevels.Poor;
+            if (offset <= 0.175f)
+                return LandLevels.Perfect;
+            if (offset <= 0.5f)
+                return LandLevels.Good;
+            return LandLevels.Ok;
+        }
+    }
+}

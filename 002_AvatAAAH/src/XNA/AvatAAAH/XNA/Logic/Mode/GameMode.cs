@@ -1,0 +1,7 @@
+using Quasar;
+
+namespace AvatAAAH.Logic.Mode {
+    enum GameMode {
+        SinglePlayer, Multiplayer
+    }
+}

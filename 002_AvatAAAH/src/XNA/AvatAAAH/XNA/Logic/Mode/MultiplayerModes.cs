@@ -1,0 +1,5 @@
+namespace AvatAAAH.Logic.Mode {
+    enum MultiplayerModes {
+        Local, Online, Invited, LAN
+    }
+}

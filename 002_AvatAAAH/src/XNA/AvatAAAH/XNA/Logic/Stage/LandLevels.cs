@@ -1,0 +1,5 @@
+namespace AvatAAAH.Logic.Stage {
+    enum LandLevels {
+        Failed, Poor, Ok, Good, Perfect
+    }
+}
