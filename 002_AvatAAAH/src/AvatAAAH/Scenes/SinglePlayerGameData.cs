@@ -1,7 +1,6 @@
 using Quasar.GameUtils.Logic.Mode;
 using AvatAAAH.Logic.Stage;
 using Quasar.GameUtils.Input;
-using AvatAAAH.Logic.Input;
 using Microsoft.Xna.Framework;
 using Quasar.Input;
 using Quasar.GameUtils.Logic;
@@ -112,7 +111,7 @@ namespace AvatAAAH.Logic.Mode.SinglePlayer {
 
     public override void StartGame() {
       base.StartGame();
-      if (Stage != null && Stage.StageState == StageState.Animation) {
+      if (Stage != null && Stage.StageState == StageState.Created) {
         Stage.StartGame();
       }
 

@@ -13,7 +13,6 @@ using AvatAAAH.Logic;
 using Quasar.Audios;
 using AvatAAAH.Logic.Mode.SinglePlayer;
 using Quasar.GameUtils.Logic.Mode;
-using AvatAAAH.Items.Game.Particles;
 
 namespace AvatAAAH.Scenes
 {
@@ -240,7 +239,7 @@ namespace AvatAAAH.Scenes
             {
                 starLandParticles.Burst(position);
             }
-            else if (arg2 != LandLevels.Miss)
+            else if (arg2 != LandLevels.Failed)
             {
                 dustLandParticles.Burst(position);
             }
@@ -262,7 +261,7 @@ namespace AvatAAAH.Scenes
                     perfectVoice.Start();
                 }
             }
-            else if (arg2 != LandLevels.Miss)
+            else if (arg2 != LandLevels.Failed)
             {
                 landSound.Speed = GameMath.Random.NextFloat(0.9f, 1.2f);
                 landSound.Start();

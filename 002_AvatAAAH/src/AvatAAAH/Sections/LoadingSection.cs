@@ -17,7 +17,7 @@ using Microsoft.Xna.Framework;
 namespace AvatAAAH.Sections {
 	class LoadingSection : GUISection {
 		#region LoadingSection Constructors
-		public LoadingSection() : base((int)GameSectionTypes.InPuzzleSingle, new Layout("", "", ExtendedGameTemplate.Template)) {
+		public LoadingSection() : base((int)ExtendedGameState.Loading, new Layout("", "", ExtendedGameTemplate.Template)) {
 			loader = new StageLoader(Layout);
 			loader.NeedsUserConfirm = false;
 			loader.LoadFinished += OnFinishLoad;

@@ -39,7 +39,7 @@ namespace AvatAAAH.Sections {
 		#endregion MainMenuSection Fields
 
 		#region MainMenuSection MainMenuSection Constructors
-		public MainMenuSection()  : base((int)GameSectionTypes.MainScreen, new Layout("", LanguageExtender.Translate("MAIN_MENU"), ExtendedGameTemplate.Template))
+		public MainMenuSection()  : base((int)GameState.MainMenu, new Layout("", LanguageExtender.Translate("MAIN_MENU"), ExtendedGameTemplate.Template))
 		{
 			InputManager.ClearIndices();
 			Group main = new Group(Layout);
@@ -52,7 +52,7 @@ namespace AvatAAAH.Sections {
 				purchaseButtonRemoved = false;
 			}
 			Layout.AddButton(main, "HighScores", LanguageExtender.Translate("HIGH_SCORES_CAPS"), HighScoresButtonClick);
-			Layout.AddButton(main, "Extras", LanguageExtender.Translate("EXTRAS_CAPS"), (b, whoPressed) => { InputManager.SetIndex(whoPressed); ((BaseGame)Engine.Game).NextGameSectionId = (int)GameSectionTypes.Extras; });
+			Layout.AddButton(main, "Extras", LanguageExtender.Translate("EXTRAS_CAPS"), (b, whoPressed) => { InputManager.SetIndex(whoPressed); ((BaseGame)Engine.Game).NextGameSectionId = (int)ExtendedGameState.Extras; });
 			Layout.AddButton(main, "Exit", LanguageExtender.Translate("EXIT_CAPS"), (b, p) => { PromptExit(p); });
 			Layout.AddControl(main);
 
@@ -93,7 +93,7 @@ namespace AvatAAAH.Sections {
 		}
 
 		private void StartGameButtonClick(Button button, PlayerIndex whoPressed) {
-			if (!Player.IsSignedIn(whoPressed)) {
+			if (!Quasar.GameUtils.Player.Player.IsSignedIn(whoPressed)) {
 				PlatformInterface.Instance.ShowSignIn(1, false);
 				return;
             }
@@ -104,7 +104,7 @@ namespace AvatAAAH.Sections {
 			GameManager.SetSetup(gameSetup);
 			GameManager.StartGame();
 			GameManager.PrepareNextRound();
-			BaseGame.Instance.NextGameSectionId = (int)ExtendedGameSectionTypes.InPuzzleSingleplayer;
+			BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.Loading;
 		}
         private void MultiplayerButtonClick(Button button, PlayerIndex whoPressed)
         {
@@ -132,7 +132,7 @@ namespace AvatAAAH.Sections {
 		
         public override void MainLoop()
         {
-			Player.SetPresence(GamerPresenceMode.OnTheMenu);
+			Quasar.GameUtils.Player.Player.SetPresence(GamerPresenceMode.OnTheMenu);
 			CheckPurchaseButton();
 			base.MainLoop();
         }

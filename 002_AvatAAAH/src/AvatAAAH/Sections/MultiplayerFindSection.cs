@@ -1,5 +1,6 @@
 using AvatAAAH.Logic.Mode.Multiplayer;
 using AvatAAAH.Logic.Stage;
+using AvatAAAH.Template;
 using AvatAAAH.Template.Controls;
 using Microsoft.Xna.Framework.Input;
 using Quasar;

@@ -10,7 +10,6 @@ using AvatAAAH.Template;
 using AvatAAAH.Template.Controls;
 using Quasar.GameUtils.Game;
 using Quasar.GUI.Properties;
-using AvatAAAH.Logic.Mode.Puzzle;
 using Quasar.GameUtils.Logic.Mode;
 using AvatAAAH.Logic.Mode.Multiplayer;
 using Quasar.GameUtils.Player;
@@ -21,7 +20,7 @@ namespace AvatAAAH.Sections {
 	class MultiplayerLobbySection : GUISection {
 		private Lobby lobby;
 
-		public MultiplayerLobbySection() : base((int) ExtendedGameSectionTypes.MultiplayerLobby, new Layout("Garage", LanguageManager.Texts["MULTIPLAYER_TITLE"], ExtendedGameTemplate.Template)) {
+		public MultiplayerLobbySection() : base((int) ExtendedGameState.MultiplayerLobby, new Layout("Garage", LanguageManager.Texts["MULTIPLAYER_TITLE"], ExtendedGameTemplate.Template)) {
 			lobby = new Lobby(Layout);
 			lobby.OnCancel += lobby_OnCancel;
 			Layout.AddControl(lobby);
@@ -31,7 +30,7 @@ namespace AvatAAAH.Sections {
 			data.Online.OnBeginLoad += OnGameStart;
 
 			ButtonInstructions b = new ButtonInstructions(Layout);
-			if (data.Online.SessionType == SessionType.PlayerMatch) {
+			if (data.Online.SessionType == SessionType.Online) {
 				b.AddInstructions(InputManager.MenuInputCodes.MenuAccept, "GAMERCARD".Translate());	
 				b.AddInstructions(InputManager.MenuInputCodes.MenuInfo, "INVITE".Translate());
 				b.AddInstructions(InputManager.MenuInputCodes.FriendRequest, "INVITE_PARTY".Translate());
@@ -41,7 +40,7 @@ namespace AvatAAAH.Sections {
 				b.AddInstructions(InputManager.MenuInputCodes.MenuStart, "START".Translate());
 			}
 			
-			if (data.Online.SessionType != SessionType.PlayerMatch) {
+			if (data.Online.SessionType != SessionType.Online) {
 				b.AddInstructions(InputManager.MenuInputCodes.MenuBack, "EXIT".Translate());
 			}
 			Layout.AddControl(b);
@@ -52,7 +51,7 @@ namespace AvatAAAH.Sections {
 		}
 
 		private void OnGameStart() {
-			BaseGame.Instance.NextGameSectionId = (int) ExtendedGameSectionTypes.InPuzzleMultiplayer;
+			BaseGame.Instance.NextGameSectionId = (int) ExtendedGameState.Loading;
  		}
 
 		public bool LayoutCancel(Layout layout, PlayerIndex whoPressed) {

@@ -11,7 +11,7 @@ using Microsoft.Xna.Framework;
 using Quasar.GameUtils.Game;
 using Quasar.Language;
 using Quasar.GameUtils.Template;
-using AvatAAAH.Logic.Mode.Multiplayer.Online;
+using static AvatAAAH.Logic.Mode.Multiplayer.Online;
 using AvatAAAH.Logic.Mode.Multiplayer;
 using AvatAAAH.Template;
 
@@ -19,12 +19,12 @@ namespace AvatAAAH.Sections {
     class MultiplayerModeSelectSection : GUISection {
 
         public MultiplayerModeSelectSection()
-            : base((int)Sections.MultiplayerTypeSelect, new Layout("Menu", LanguageManager.Texts["MULTIPLAYER_TITLE"], ExtendedGameTemplate.Template)) {
+            : base((int)ExtendedGameState.MultiplayerModeSelect, new Layout("Menu", LanguageManager.Texts["MULTIPLAYER_TITLE"], ExtendedGameTemplate.Template)) {
             Group mainGroup = new Group(Layout);
             mainGroup.SetId("MainMenuGroup");
             Layout.AddButton(mainGroup, "QuickJoin", "QUICK_JOIN".Translate(), QuickJoinButtonClick);
-            Layout.AddButton(mainGroup, "Host", "HOST_PUBLIC_GAME".Translate(), HostPublicGameButtonClick);
-            Layout.AddButton(mainGroup, "Host", "HOST_PRIVATE_GAME".Translate(), HostPrivateGameButtonClick);
+            Layout.AddButton(mainGroup, "HostPublic", "HOST_PUBLIC_GAME".Translate(), HostPublicGameButtonClick);
+            Layout.AddButton(mainGroup, "HostPrivate", "HOST_PRIVATE_GAME".Translate(), HostPrivateGameButtonClick);
             Layout.AddButton(mainGroup, "Find", "FIND_GAME".Translate(), FindGameButtonClick);
             mainGroup.OnCancel += GroupCancel;
             Layout.AddControl(mainGroup);

@@ -26,7 +26,7 @@ namespace AvatAAAH.Sections
         public PlayerSelect PlayerSelect { get { return playerSelect; } }
 
         public PlayerSelectSection()
-            : base((int)SectionId.PlayerSelect, new Layout("PlayerSelect", "PLAYER_SELECT".Translate(), ExtendedGameTemplate.Template))
+            : base((int)ExtendedGameState.PlayerSelect, new Layout("PlayerSelect", "PLAYER_SELECT".Translate(), ExtendedGameTemplate.Template))
         {
             playerSelect = new PlayerSelect(Layout);
 
@@ -79,7 +79,7 @@ namespace AvatAAAH.Sections
 
                     GameManager.StartGame();
                     GameManager.PrepareNextRound();
-                    BaseGame.Instance.NextGameSectionId = (int)SectionId.SkillShip;
+                    BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.Loading;
                     break;
 
                 default:

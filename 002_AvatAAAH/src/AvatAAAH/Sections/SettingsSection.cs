@@ -23,7 +23,7 @@ namespace AvatAAAH.Sections {
         Selector musicSelector;
         Selector vibrationSelector;
 
-        public SettingsSection() : base((int)Sections.Settings, new Layout("", LanguageManager.Texts["SETTINGS_TITLE"], ExtendedGameTemplate.Template)) {
+        public SettingsSection() : base((int)ExtendedGameState.Settings, new Layout("", LanguageManager.Texts["SETTINGS_TITLE"], ExtendedGameTemplate.Template)) {
             Group mainGroup = new Group(Layout);
             mainGroup.SetId("MainMenuGroup");
             audioSelector = Layout.AddSelector(mainGroup, "Audio", "AUDIO_VOLUME".Translate());
@@ -42,7 +42,7 @@ namespace AvatAAAH.Sections {
 
         void OnGraphicsClick(Button arg1, Microsoft.Xna.Framework.PlayerIndex arg2) {
             Apply();
-            BaseGame.Instance.NextGameSectionId = (int)Sections.Graphics;
+            BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.Graphics;
         }
 
         private void FillVibration() {
@@ -102,7 +102,7 @@ namespace AvatAAAH.Sections {
 
         void GoBack() {
             Apply();
-            BaseGame.Instance.NextGameSectionId = (int)Sections.MainMenu;
+            BaseGame.Instance.NextGameSectionId = (int)GameState.MainMenu;
         }
 
         public override void MainLoop() {

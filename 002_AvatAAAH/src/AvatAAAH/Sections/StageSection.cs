@@ -14,7 +14,6 @@ using Quasar.Global;
 using Quasar.GameUtils.InputDisplay;
 using AvatAAAH.Logic;
 using Quasar.Language;
-using AvatAAAH.Logic.Input;
 using AvatAAAH.Logic.Mode.Multiplayer;
 using Quasar.SoundElements;
 using Quasar.GameUtils.SoundElements;
@@ -29,7 +28,6 @@ using Quasar.GameUtils.Render;
 using Quasar.GUI.Controls.GroupControls;
 using Microsoft.Xna.Framework;
 using AvatAAAH.Scores;
-using Quasar.GUI.Template;
 using Quasar.GameUtils.Sections;
 using Quasar.GameUtils.Logic.Mode;
 using Quasar.GameUtils.Logic;
@@ -60,7 +58,7 @@ namespace AvatAAAH.Sections {
     bool slowdown = false;
 
     public StageSection(AvatAAAH.Logic.Stage.Stage stage) :
-        base((int)AvatAAAH.GameSections.Stage) {
+        base((int)ExtendedGameState.Playing) {
       StorageManager.Instance.SaveEnabled = false;
 
       GameManager.CurrentGame.OnStageFinished += OnStageFinished;

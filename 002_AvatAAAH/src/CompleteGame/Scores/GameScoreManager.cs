@@ -46,7 +46,7 @@ namespace AvatAAAH.Scores
 		//PUBLIC
 		public void SetNewScore( PlayerIndex player, int world, int jump, long score )
 		{
-			this.SetNewScore( new GameHighscore( Player.GetPlayerName( player ), DateTime.Now, world, jump, score, true ) );
+			this.SetNewScore( new GameHighscore( Quasar.GameUtils.Player.Player.GetPlayerName( player ), DateTime.Now, world, jump, score, true ) );
 		}
 
 		protected GameScoreManager( bool enabled )

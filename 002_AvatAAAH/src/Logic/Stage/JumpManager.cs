@@ -1,7 +1,4 @@
 using AvatAAAH.Logic.Mode.Multiplayer;
-using AvatAAAH.Logic.Menus.Mplay;
-using QuasarGameUtils.Profile;
-using XBLIGGameUtils;
 using Microsoft.Xna.Framework;
 using Quasar.Camera;
 using Quasar.Controls;
@@ -542,7 +539,7 @@ namespace AvatAAAH.Logic.Stage
             bool inAir = true;
 
             foreach (var x in landedPlayers)
-                if (x.Value != LandLevels.InTheAir)
+                if (x.Value != LandLevels.Failed)
                     inAir = false;
 
             if (inAir)

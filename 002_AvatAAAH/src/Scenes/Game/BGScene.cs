@@ -28,13 +28,11 @@ using Quasar.Animators;
 using Quasar.Shaders.Data;
 using Quasar.GUI;
 using Quasar.Behaviors;
-using AvatAAAH.Behaviors;
 using Quasar.Exporters;
 using Quasar.GameUtils.XBLIG.Avatar;
 using Microsoft.Xna.Framework.GamerServices;
 using Quasar.XLive.Player;
 using Quasar.Input;
-using AvatAAAH.Configs;
 using AvatAAAH.Logic;
 using System.Linq;
 

@@ -1,5 +1,5 @@
 using AvatAAAH.Logic.Mode.Multiplayer;
-using AvatAAAH.Logic.Mode.Multiplayer.Online;
+using static AvatAAAH.Logic.Mode.Multiplayer.Online;
 using Quasar;
 using Quasar.GUI;
 using Quasar.GameUtils.Logic.Mode;
@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
 using Quasar.Global;
 using Quasar.GUI.Controls.GroupControls;
-using Quasar.Global.Layout2D;
 using Quasar.GameUtils.Game;
 using Quasar.Language;
 using Quasar.GameUtils.Template;

@@ -16,7 +16,7 @@ namespace AvatAAAH.Sections
 {
     class MultiplayerTypeSelectSection : GUISection
     {
-        public MultiplayerTypeSelectSection() : base((int)AvatAAAHSections.MultiplayerTypeSelect, new Layout("", "MULTIPLAYER".Translate(), ExtendedGameTemplate.Template))
+        public MultiplayerTypeSelectSection() : base((int)ExtendedGameState.MultiplayerTypeSelect, new Layout("", "MULTIPLAYER".Translate(), ExtendedGameTemplate.Template))
         {
             InputManager.ClearIndices();
 
@@ -57,7 +57,7 @@ namespace AvatAAAH.Sections
 
             Quasar.GameUtils.Logic.Mode.GameManager.SetSetup (setup);
 
-            BaseGame.Instance.NextGameSectionId = (int)AvatAAAHSections.MultiplayerTeamSelect;
+            BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.PlayerSelect;
         }
 
         private void XboxLiveButtonClick(Button button, PlayerIndex whoPressed)
@@ -74,7 +74,7 @@ namespace AvatAAAH.Sections
 
                 Quasar.GameUtils.Logic.Mode.GameManager.SetSetup(setup);
 
-                BaseGame.Instance.NextGameSectionId = (int)AvatAAAHSections.MultiplayerTeamSelect;
+                BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.PlayerSelect;
             }
         }
 
@@ -92,7 +92,7 @@ namespace AvatAAAH.Sections
 
                 Quasar.GameUtils.Logic.Mode.GameManager.SetSetup(setup);
 
-                BaseGame.Instance.NextGameSectionId = (int)AvatAAAHSections.MultiplayerTeamSelect;
+                BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.PlayerSelect;
             }
         }
 

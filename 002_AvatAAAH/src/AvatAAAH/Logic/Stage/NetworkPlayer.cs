@@ -38,7 +38,7 @@ namespace AvatAAAH.Logic.Stage
         {
             this.position = position;
 
-            if (landLevel == LandLevels.Drown)
+            if (landLevel == LandLevels.Failed)
                 state = PlayerStates.Falling;
             else
                 state = PlayerStates.Landed;

@@ -27,8 +27,9 @@ namespace AvatAAAH.Items.Game.HUD {
         }
 
         protected override void DoUpdate() {
+            bool wasVisible = Visible;
             Visible = false;
-            if (stage.JumpManager.JumpState == JumpManager.States.WaveInExecution) {
+            if (stage.JumpManager.JumpState == JumpManager.JumpStates.Jumping) {
                 int timeUntil = 18000 - (int)stage.Timer.TimeSince(stage.JumpManager.StateChangeTime);
                 if (timeUntil <= 5000) {
                     bool onRope = false;
@@ -43,6 +44,7 @@ namespace AvatAAAH.Items.Game.HUD {
                         warning.StringBuilder.Append(
                             LanguageManager.Strings.HURRY_UP.Translate());
                         Visible = true;
+                        if (!wasVisible) hurryVoice.Start();
                     }
                 }
             }

@@ -1,6 +1,4 @@
 using Quasar.GameUtils.Logic.Mode;
-using AvatAAAH.Items.Lobby;
-using AvatAAAH.Items.Lobby.Multiplayer;
 using Microsoft.Xna.Framework;
 using Quasar.GameUtils.Menu.GUI;
 using Quasar.Behaviors;

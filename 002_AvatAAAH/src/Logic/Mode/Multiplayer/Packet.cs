@@ -2,9 +2,6 @@ using System;
 
 using Microsoft.Xna.Framework.GamerServices;
 using Quasar.GameUtils.Network;
-using QuasarGameUtils.Profile;
-using XBLIGGameUtils;
-using AvatAAAH.Logic.Menus.Mplay;
 
 namespace AvatAAAH.Logic.Mode.Multiplayer
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Quasar.Graphics;
-using AvatAAAH.Logic.Menus.Mplay;
 using AvatAAAH.Logic.Stage;
 
 namespace AvatAAAH.Logic.Mode.Multiplayer

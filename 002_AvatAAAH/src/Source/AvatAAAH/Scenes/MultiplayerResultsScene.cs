@@ -1,9 +1,7 @@
 using System;
 using AvatAAAH.Logic;
 using AvatAAAH.Logic.Mode.Multiplayer;
-using AvatAAAH.Logic.Mode.Multiplayer.Score;
 using AvatAAAH.Logic.Stage;
-using AvatAAAH.Models.Generator;
 using AvatAAAH.Template;
 using Quasar;
 using Quasar.Audios;

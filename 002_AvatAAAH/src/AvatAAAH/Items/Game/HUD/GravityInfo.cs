@@ -5,7 +5,6 @@ using Quasar.Global;
 using Quasar.Main.Meshes;
 using Microsoft.Xna.Framework;
 using Quasar.Menus.Controls;
-using Quasar.Color.Colors;
 using AvatAAAH.Logic.Stage;
 
 namespace AvatAAAH.Items.Game.HUD

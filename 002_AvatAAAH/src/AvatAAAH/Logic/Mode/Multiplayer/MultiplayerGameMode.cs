@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AvatAAAH.Logic.Mode.Multiplayer.Online;
 using AvatAAAH.Logic.Stage;
 using Quasar.GUI;
 using Quasar.GameUtils.Network;
@@ -186,7 +185,7 @@ namespace AvatAAAH.Logic.Mode.Multiplayer {
 
         public override void StartGame() {
             base.StartGame();
-            if(Stage!=null && Stage.StageState==AvatAAAH.Logic.Stage.StageState.Preparing){
+            if(Stage!=null && Stage.StageState==AvatAAAH.Logic.Stage.StageState.Created){
                 if (!persistentData.IsOnline) {
                     Stage.StartGame();
                 } else {

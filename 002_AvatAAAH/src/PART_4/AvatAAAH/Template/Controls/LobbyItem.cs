@@ -32,7 +32,6 @@ using Quasar.Meshes.Text;
 using Quasar.Enums;
 using Quasar.Meshes.Sized2;
 using Quasar.GameUtils.XBLIG.Avatar;
-using Quasar.Color.Colors;
 using Quasar.ValueGenerator;
 using Quasar.GameUtils.Game;
 using AvatAAAH.Logic.Mode.Multiplayer;

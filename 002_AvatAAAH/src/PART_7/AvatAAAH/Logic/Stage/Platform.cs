@@ -11,7 +11,6 @@ using Quasar.Offspring.Triggers;
 using Quasar.Behaviours;
 using Quasar.Offspring.Offspring_Damage;
 using Quasar.Offspring.Behaviours;
-using AvatAAAH.Items.Stage.Interactive;
 
 namespace AvatAAAH.Logic.Stage
 {

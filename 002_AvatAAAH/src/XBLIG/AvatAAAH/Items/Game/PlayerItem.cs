@@ -274,7 +274,7 @@ namespace AvatAAAH.Items.Game
         /// <param name="arg2">The jump performance result</param>
         private void JumpManager_OnPlayerEndsJump(int arg1, LandLevels arg2)
         {
-            if (arg2 == LandLevels.None) return;
+            if (arg2 == LandLevels.Failed) return;
             //Just if it is about this player
             if (player.Selection.Id == arg1)
             {
