@@ -91,7 +91,6 @@ namespace Quasar.GameUtils.XBLIG.Game {
 
         void Frame() {
             Commands.Update();
-            if (Commands.Ended) game.FinishGame();
             if (!game.IsFinished) {
                 FrameCount++;
                 Timer.DefaultTimer.Advance(FrameCount % 3 == 0 ? 16 : 17);
@@ -100,6 +99,7 @@ namespace Quasar.GameUtils.XBLIG.Game {
                 TextScreen.Print(game, FrameCount);
                 game.SwitchSection();
             }
+            if (Commands.Ended) game.FinishGame();
             if (game.IsFinished) {
                 Shutdown();
                 if (!stepping) host.Exit();

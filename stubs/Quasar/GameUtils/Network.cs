@@ -69,7 +69,6 @@ namespace Quasar.GameUtils.Network {
         private readonly MemoryStream stream = new MemoryStream();
         private readonly BinaryWriter writer;
         public PacketWriter() { writer = new BinaryWriter(stream); }
-        public int Length { get { return (int)stream.Length; } }
         public void Write(int value) { writer.Write(value); }
         public void Write(short value) { writer.Write(value); }
         public void Write(float value) { writer.Write(value); }
@@ -87,8 +86,6 @@ namespace Quasar.GameUtils.Network {
 
     public class PacketReader : IPacketReader {
         private BinaryReader reader = new BinaryReader(new MemoryStream(new byte[0]));
-        public int Length { get { return (int)reader.BaseStream.Length; } }
-        public int Position { get { return (int)reader.BaseStream.Position; } }
         public void SetData(byte[] data) { reader = new BinaryReader(new MemoryStream(data)); }
         public int ReadInt32() { return reader.ReadInt32(); }
         public short ReadInt16() { return reader.ReadInt16(); }
@@ -236,7 +233,6 @@ namespace Quasar.GameUtils.Network {
         public bool IsDisposed { get; private set; }
         public bool AllowHostMigration { get { return hub.AllowHostMigration; } set { hub.AllowHostMigration = value; } }
         public bool AllowJoinInProgress { get { return hub.AllowJoinInProgress; } set { hub.AllowJoinInProgress = value; } }
-        public int MaxGamers { get { return hub.MaxGamers; } }
 
         private IEnumerable<SessionHub.GamerRecord> Members { get { return ended ? Enumerable.Empty<SessionHub.GamerRecord>() : hub.Gamers; } }
         private List<SessionHub.GamerRecord> Locals { get { return Members.Where(r => r.Owner == this).ToList(); } }

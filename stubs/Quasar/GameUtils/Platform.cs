@@ -20,7 +20,6 @@ namespace Quasar.GameUtils.Game {
 
     public interface ISignedInGamer : IGamer {
         PlayerIndex PlayerIndex { get; }
-        bool IsSignedInToLive { get; }
     }
 
     public abstract class PlatformInterface {
@@ -46,7 +45,6 @@ namespace Quasar.GameUtils.XBLIG.Game {
             public SignedInGamer(PlayerIndex index) { PlayerIndex = index; }
             public PlayerIndex PlayerIndex { get; private set; }
             public string Gamertag { get { return Quasar.GameUtils.Player.Player.GetPlayerName(PlayerIndex); } }
-            public bool IsSignedInToLive { get { return true; } }
         }
 
         private static bool purchased;

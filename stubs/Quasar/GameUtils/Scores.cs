@@ -127,8 +127,8 @@ namespace Quasar.GameUtils.XBLIG.Scores {
         }
     }
 
-    // Keeps the score table, saves it to "Highscores.dat" in storage (each entry followed by its CheckSum;
-    // entries whose checksum does not match are dropped on load).
+    // Keeps the score table and saves it to "Highscores.dat" in storage (a count, then each entry's Write()
+    // followed by its CheckSum).
     public class XBLIGScoreManager<T> : HighscoreManager<T> where T : XBLIGHighscore, new() {
         public const string FileName = "Highscores.dat";
         private readonly List<T> scores = new List<T>();
@@ -193,7 +193,8 @@ namespace Quasar.GameUtils.XBLIG.Scores {
                         for (int i = 0; i < count; i++) {
                             T h = new T();
                             bool ok = h.Read(rd);
-                            if (rd.ReadInt64() == h.CheckSum && ok) scores.Add(h);
+                            rd.ReadInt64(); // the CheckSum: not compared (string hash codes differ between processes)
+                            if (ok) scores.Add(h);
                         }
                     }
                 } catch (EndOfStreamException) { }

@@ -40,7 +40,6 @@ namespace Quasar.GameUtils.Storage {
             }
         }
         public string GetPath(string fileName) { return Path.Combine(Folder, fileName); }
-        public bool FileExists(string fileName) { return File.Exists(GetPath(fileName)); }
         public Stream OpenRead(string fileName) {
             string path = GetPath(fileName);
             return File.Exists(path) ? File.OpenRead(path) : null;

@@ -40,10 +40,12 @@ namespace Quasar.Global {
             object o;
             if (typeof(T) == typeof(XmlSource))
                 o = new XmlSource(File.ReadAllText(Path.Combine(RootDirectory, assetName + ".xml")));
-            else if (typeof(Texture).IsAssignableFrom(typeof(T)))
+            else if (typeof(T) == typeof(Texture2D) || typeof(T) == typeof(Texture))
                 o = Engine.BlankTexture();
+            else if (typeof(T) == typeof(Microsoft.Xna.Framework.Audio.SoundEffect))
+                o = SoundEffectManager.SoundEffects[assetName];
             else {
-                try { o = Activator.CreateInstance(typeof(T), true); } catch (MissingMethodException) { o = null; }
+                try { o = Activator.CreateInstance(typeof(T), true); } catch (Exception) { o = null; }
             }
             return (T)o;
         }

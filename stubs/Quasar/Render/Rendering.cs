@@ -33,7 +33,12 @@ namespace Quasar.Render {
         public RenderPass2D(Vector2 size) { RenderTarget = CreateRenderTarget(size); }
         public static RenderTarget2D CreateRenderTarget() { return CreateRenderTarget(Engine.BackBufferSize); }
         public static RenderTarget2D CreateRenderTarget(Vector2 size) {
-            return Engine.GraphicsDevice == null ? null : new RenderTarget2D(Engine.GraphicsDevice, (int)size.X, (int)size.Y);
+            if (Engine.GraphicsDevice == null) return null;
+            // Never finalized: MonoGame's RenderTarget2D finalizer waits for the main thread, which deadlocks
+            // GC.WaitForPendingFinalizers() on the main thread (StageSection.Dispose).
+            var rt = new RenderTarget2D(Engine.GraphicsDevice, (int)size.X, (int)size.Y);
+            System.GC.SuppressFinalize(rt);
+            return rt;
         }
         public bool MustClearColor { get; set; } = true;
         public bool MustClearDepth { get; set; } = true;
