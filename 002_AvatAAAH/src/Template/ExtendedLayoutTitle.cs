@@ -5,7 +5,6 @@ using Quasar.GUI;
 using Quasar.Meshes.Text;
 using Quasar.Global;
 using Quasar.Meshes;
-using Quasar.Meshes.Material;
 
 namespace AvatAAAH.Template
 {

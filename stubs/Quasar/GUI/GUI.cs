@@ -370,6 +370,3 @@ namespace Quasar.GUI.Controls.GroupControls {
 }
 
 // Namespaces named by the game's using directives that host nothing.
-namespace Quasar.GUI.Elements { internal static class NamespaceMarker { } }
-namespace Quasar.GUI.Properties { internal static class NamespaceMarker { } }
-namespace Quasar.GUI.Transitions { internal static class NamespaceMarker { } }

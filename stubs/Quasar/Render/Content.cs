@@ -21,6 +21,3 @@ namespace Quasar.Shaders {
 }
 
 // Namespaces named by using directives of the callers that host nothing here (a namespace needs a type to exist).
-namespace Quasar.Renderer { internal static class NamespaceMarker { } }
-namespace Quasar.Items.Basic { internal static class NamespaceMarker { } }
-namespace Quasar.Particles.Modifiers { internal static class NamespaceMarker { } }

@@ -1,7 +1,6 @@
 using System;
 using FarseerPhysics.Dynamics;
 using Quasar;
-using Quasar.Renderer;
 using Quasar.Meshes.Generic;
 using Quasar.Shaders;
 using FarseerPhysics.Common;
@@ -9,9 +8,7 @@ using FarseerPhysics.Collision.Shapes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Quasar.Global;
-using Quasar.Items.Basic;
 using Quasar.Particles.Emitters;
-using Quasar.Particles.Modifiers;
 using Quasar.Meshes;
 using VertexPositionColor = Quasar.Global.Vertex.VertexPositionColor;
 

@@ -1,17 +1,14 @@
 using Quasar.GameUtils.Logic.Mode;
 using AvatAAAH.Logic.Stage;
-using Quasar.GameUtils.Input;
 using Microsoft.Xna.Framework;
 using Quasar.Input;
 using Quasar.GameUtils.Logic;
-using Quasar.GameUtils.Display;
 using Quasar.Global;
 using AvatAAAH.Scores;
 using Quasar.GameUtils.Template;
 using AvatAAAH.Template;
 using Quasar.GameUtils.Game;
 using Quasar.GameUtils.Audio;
-using Quasar.GameUtils.SoundElements;
 
 namespace AvatAAAH.Logic.Mode.SinglePlayer {
   class SinglePlayerGameData : BaseGameData<AvatAAAH.Logic.Stage.Stage> {

@@ -8,7 +8,6 @@ using AvatAAAH.Items.Game;
 using Quasar.Particles;
 using Quasar.GameUtils.Audio;
 using Microsoft.Xna.Framework;
-using Quasar.Global.Loaders.Models;
 using AvatAAAH.Logic;
 using Quasar.Audios;
 using AvatAAAH.Logic.Mode.SinglePlayer;

@@ -11,7 +11,6 @@ using Quasar.GameUtils.Sections;
 using Quasar.GUI;
 using Quasar.Input;
 using Quasar.Scenes;
-using Quasar.Sound;
 using Microsoft.Xna.Framework;
 
 namespace AvatAAAH.Sections {

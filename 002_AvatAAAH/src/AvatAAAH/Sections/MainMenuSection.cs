@@ -5,26 +5,18 @@ using Quasar.Global;
 using Quasar.GUI;
 using Quasar.GUI.Controls;
 using Quasar.GUI.Controls.GroupControls;
-using Quasar.GUI.Properties;
 using Quasar.GameUtils.Game;
 using Quasar.GameUtils.Logic.Mode;
 using Quasar.GameUtils.Player;
 using Quasar.GameUtils.Sections;
 using Quasar.Input;
 using Quasar.Language;
-using Quasar.GUI.Elements;
 using Quasar.Meshes;
 using Quasar.Meshes.Text;
-using Quasar.Meshes.CustomPrimitive;
-using Quasar.Motions;
-using Quasar.Motions.Properties;
 using AvatAAAH.Logic.Stage;
 using AvatAAAH.Scores;
 using AvatAAAH.Template;
 using AvatAAAH.Logic.Mode.SinglePlayer;
-using Quasar.Sound;
-using Quasar.Sound.Effects;
-using Quasar.Animations.Easings;
 
 namespace AvatAAAH.Sections {
 	class MainMenuSection : GUISection {

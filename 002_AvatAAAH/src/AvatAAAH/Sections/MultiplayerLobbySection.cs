@@ -9,12 +9,10 @@ using Quasar.GUI;
 using AvatAAAH.Template;
 using AvatAAAH.Template.Controls;
 using Quasar.GameUtils.Game;
-using Quasar.GUI.Properties;
 using Quasar.GameUtils.Logic.Mode;
 using AvatAAAH.Logic.Mode.Multiplayer;
 using Quasar.GameUtils.Player;
 using Quasar.GameUtils.Network;
-using Quasar.GameUtils.Extensions;
 
 namespace AvatAAAH.Sections {
 	class MultiplayerLobbySection : GUISection {

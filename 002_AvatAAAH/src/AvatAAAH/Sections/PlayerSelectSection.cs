@@ -1,11 +1,8 @@
 using System;
 using Quasar;
 using Quasar.GUI;
-using Quasar.Config;
 using Quasar.Input;
 using Quasar.Language;
-using Quasar.GUI.Transitions;
-using Quasar.Cinematics.Tweens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Quasar.GUI.Controls;

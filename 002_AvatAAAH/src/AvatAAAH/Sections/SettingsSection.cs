@@ -13,7 +13,6 @@ using Microsoft.Xna.Framework;
 using Quasar.GameUtils.Game;
 using Quasar.Language;
 using Microsoft.Xna.Framework.Input;
-using Quasar.Avatar;
 using Quasar.GameUtils.Audio;
 using AvatAAAH.Template;
 

@@ -7,9 +7,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Quasar.Elements.Cameras;
 using Quasar.Particles;
 using Quasar.Audios;
-using Quasar.Elements.Lighting;
 using Quasar.Elements;
-using Quasar.GameUtils.XBLIG.Graphics;
 
 namespace AvatAAAH.Scenes
 {

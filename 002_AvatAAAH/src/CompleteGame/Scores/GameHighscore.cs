@@ -9,8 +9,6 @@ using Quasar.GameUtils;
 using Quasar.GameUtils.Game;
 using Quasar.GameUtils.Scores;
 using Quasar.GameUtils.Player;
-using Quasar.GameUtils.Player.Achievements;
-using Quasar.GameUtils.Player.GameInfo;
 using Quasar.GameUtils.XBLIG.Scores;
 using Microsoft.Xna.Framework.GamerServices;
 using System.IO;

@@ -6,7 +6,6 @@ using Quasar.GameUtils.XBLIG.Scores;
 using Microsoft.Xna.Framework;
 using AvatAAAH.Logic.Stage;
 using System;
-using Quasar.GameUtils.Player.GameInfo;
 using Quasar.GameUtils.Logic.Mode;
 
 

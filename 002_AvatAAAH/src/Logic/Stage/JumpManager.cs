@@ -1,12 +1,7 @@
 using AvatAAAH.Logic.Mode.Multiplayer;
 using Microsoft.Xna.Framework;
-using Quasar.Camera;
-using Quasar.Controls;
 using Quasar.Global;
-using Quasar.Graphics;
-using Quasar.Screen;
 using Quasar.Particles;
-using Quasar.Sound;
 using System;
 using System.Collections.Generic;
 

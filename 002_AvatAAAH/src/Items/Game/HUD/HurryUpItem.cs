@@ -3,9 +3,7 @@ using Quasar.Meshes.Text;
 using Microsoft.Xna.Framework;
 using AvatAAAH.Logic.Stage;
 using Quasar.GameUtils.Template;
-using Quasar.Meshes.Material;
 using Quasar.Language;
-using Quasar.Audios.EventAudio;
 using Microsoft.Xna.Framework.Audio;
 using Quasar.Global;
 

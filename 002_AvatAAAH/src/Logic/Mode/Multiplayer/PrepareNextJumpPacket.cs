@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Quasar.Graphics;
 using AvatAAAH.Logic.Stage;
 
 namespace AvatAAAH.Logic.Mode.Multiplayer

@@ -1,13 +1,10 @@
-using Quasar.Elements.Visuals;
 using Quasar.Scenes;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using Quasar.K2D.Shaders;
 using Quasar.Render;
 using Quasar.Render.Passes;
 using Quasar.Elements;
 using Quasar.Global;
-using Quasar.Main.Effects;
 using AvatAAAH.Logic.Stage;
 using Quasar.Shaders;
 

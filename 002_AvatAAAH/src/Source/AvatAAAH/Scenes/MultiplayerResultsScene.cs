@@ -20,7 +20,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Quasar.Textures;
-using Quasar.Xml;
 
 namespace AvatAAAH.Scenes
 {

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Quasar.GameUtils.Logic.Mode;
 using Quasar.GameUtils.XBLIG.Avatar;
-using Quasar.Handlers;
 using Quasar.Input;
 using AvatAAAH.Logic.Mode.Multiplayer;
 using Quasar.Global;

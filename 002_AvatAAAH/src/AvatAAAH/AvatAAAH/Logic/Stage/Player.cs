@@ -5,7 +5,6 @@ using Quasar.Global;
 using Quasar.Input;
 using Quasar.GameUtils.Logic.Mode;
 using Quasar.GameUtils.XBLIG.Avatar;
-using Quasar.Handlers;
 
 namespace AvatAAAH.Logic.Stage
 {

@@ -1,10 +1,6 @@
 using System;
-using Quasar.Graphics;
-using Quasar.Menus;
 using Quasar.Global;
-using Quasar.Main.Meshes;
 using Microsoft.Xna.Framework;
-using Quasar.Menus.Controls;
 using AvatAAAH.Logic.Stage;
 
 namespace AvatAAAH.Items.Game.HUD

@@ -3,16 +3,12 @@ using Microsoft.Xna.Framework;
 using AvatAAAH.Logic.Mode.SinglePlayer;
 using AvatAAAH.Logic.Stage;
 using Quasar.GameUtils.Network;
-using Quasar.GameUtils.Hiscores;
 using Quasar.GameUtils.Logic.Mode;
-using Quasar.GameUtils.Animations;
 using Quasar.GameUtils.Sections;
 using Quasar.GameUtils.Player;
-using Quasar.Flushable;
 using Quasar.GUI.Controls;
 using Quasar.Global;
 using Quasar.Input;
-using Quasar.Sections;
 using Quasar.Language;
 using Quasar.GUI;
 

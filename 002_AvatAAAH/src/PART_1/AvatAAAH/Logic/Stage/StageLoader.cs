@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Quasar.GameUtils.Logic.Mode;
-using Quasar.Items.Game;
 
 namespace AvatAAAH.Logic.Stage
 {

@@ -1,23 +1,16 @@
 using System;
 using System.Linq;
 using Quasar;
-using Quasar.Items.Game;
-using Quasar.Menus;
 using Quasar.Global;
-using Quasar.Main.Meshes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using AvatAAAH.Logic.Stage;
-using Quasar.Mains.Meshes.Sorrounded;
 using Quasar.Shaders;
 using Quasar.Textures;
 using Quasar.Audios;
-using Quasar.GameUtils.Meshes;
 using Quasar.GameUtils.Audio;
 using Quasar.Meshes;
-using Quasar.Items.Stage.Particles;
 using Microsoft.Xna.Framework.Audio;
-using Quasar.ValueGenerator;
 
 namespace AvatAAAH.Items.Game
 {

@@ -1,16 +1,8 @@
 using System;
-using Quasar.Items.Game;
 using Microsoft.Xna.Framework;
-using Quasar.Items.Stage;
-using Quasar.Items.Game.Stage;
 using Quasar.Global;
-using Quasar.Offspring;
 using Quasar.Shaders;
 using Microsoft.Xna.Framework.Graphics;
-using Quasar.Offspring.Triggers;
-using Quasar.Behaviours;
-using Quasar.Offspring.Offspring_Damage;
-using Quasar.Offspring.Behaviours;
 
 namespace AvatAAAH.Logic.Stage
 {

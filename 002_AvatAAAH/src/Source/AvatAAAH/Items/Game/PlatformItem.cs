@@ -5,7 +5,6 @@ using Quasar;
 using Quasar.Global;
 using Quasar.Meshes;
 using Quasar.Models;
-using Quasar.PostEffect.Effects;
 using Quasar.Shaders;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

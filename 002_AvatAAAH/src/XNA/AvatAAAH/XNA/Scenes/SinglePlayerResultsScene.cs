@@ -10,7 +10,6 @@ using Quasar.GameUtils.XBLIG.Avatar;
 using Quasar.Meshes;
 using Quasar.Shaders;
 using Quasar.Textures;
-using Quasar.Xml;
 using AvatAAAH.Items.Game.HUD;
 using AvatAAAH.Logic.Mode.SinglePlayer;
 

@@ -7,7 +7,6 @@ using Quasar.GameUtils.Sections;
 using Quasar.GameUtils.Tasks;
 using Quasar.GUI;
 using Quasar.Language;
-using Quasar.Xml;
 using AvatAAAH.Logic.Mode.Multiplayer;
 using AvatAAAH.Template;
 using AvatAAAH.Template.Controls;

@@ -3,12 +3,6 @@ using Quasar.Global;
 using Quasar.GameUtils.Logic.Mode;
 using Quasar.GameUtils.Template;
 using AvatAAAH.Logic.Mode.Multiplayer;
-using Quasar.Items.Game;
-using Quasar.Items.Game.Stage;
-using Quasar.Menus;
-using Quasar.Items.Game.Input;
-using Quasar.GameUtils.Menus;
-using Quasar.Dialogs.MessageDialogs;
 using Quasar.GameUtils.Network;
 using Quasar.Language;
 
