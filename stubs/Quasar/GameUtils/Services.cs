@@ -5,17 +5,21 @@ using System.Globalization;
 using System.IO;
 
 namespace Quasar.GameUtils.Tasks {
-    // Posted work runs on the main thread at the next TaskManager.Update() (once a frame, from BaseGame.MainLoop),
-    // followed by its completion callback.
+    // Posted work stands for background work: it runs on the main thread at the second TaskManager.Update() after
+    // the post (once a frame, from BaseGame.MainLoop), so a frame shows the work in progress; then its callback.
     public static class TaskManager {
         private class Task { public Action<object> Work, OnFinished; public object Parameters; }
-        private static readonly List<Task> pending = new List<Task>();
+        private static readonly List<Task> pending = new List<Task>(), waiting = new List<Task>();
 
         public static void Post(Action<object> work, object parameters, Action<object> onFinished) {
             pending.Add(new Task { Work = work, Parameters = parameters, OnFinished = onFinished });
         }
+        // Drops the posted work (tests: a game run ends with work still pending).
+        public static void Clear() { pending.Clear(); waiting.Clear(); }
         public static void Update() {
-            Task[] tasks = pending.ToArray();
+            Task[] tasks = waiting.ToArray();
+            waiting.Clear();
+            waiting.AddRange(pending);
             pending.Clear();
             foreach (Task t in tasks) {
                 if (t.Work != null) t.Work(t.Parameters);
