@@ -38,6 +38,10 @@ namespace AvatAAAH.Tests {
             return this;
         }
 
-        public void Dispose() { Host.Dispose(); }
+        public void Dispose() {
+            Host.Dispose();
+            Quasar.GameUtils.Logic.Mode.GameManager.Clear(); // leaves its network session
+            Quasar.GameUtils.Tasks.TaskManager.Clear();
+        }
     }
 }
