@@ -149,12 +149,11 @@ namespace Quasar.GameUtils.Logic {
             sorted.AddRange(scores.Values);
             sorted.Sort((a, b) => a.Score != b.Score ? b.Score.CompareTo(a.Score) : a.PlayerId.CompareTo(b.PlayerId));
         }
-        // 0-based rank: the number of players with a better score.
+        // 0-based place in the sorted order (ties keep the id order), one player a place (one podium each).
         public int GetPosition(uint playerId) {
-            long score = GetScore(playerId);
-            int position = 0;
-            foreach (ScoreData sd in scores.Values) if (sd.Score > score) position++;
-            return position;
+            var sorted = new List<ScoreData>();
+            GetSortedScores(sorted);
+            return sorted.FindIndex(sd => sd.PlayerId == playerId);
         }
     }
 
