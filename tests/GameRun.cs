@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Quasar.GameUtils.Logic.Mode;
 using Quasar.GameUtils.XBLIG.Game;
 using Quasar.GameUtils.XBLIG.Network;
 
@@ -15,6 +16,7 @@ namespace AvatAAAH.Tests {
             Storage = storage ?? Directory.CreateTempSubdirectory("avataaah").FullName;
             Environment.SetEnvironmentVariable("AVATAAAH_STORAGE", Storage);
             XBLIGPlatformInterface.SetPurchasedForTests(false);
+            GameManager.Clear(); // no round left over from an earlier run in this process
             Host = new SimpleXNAGame(1280, 720, true, true, true, false, false);
             XBLIGPlatformInterface.Init(Host);
             XBLIGNetworkInterface.Init(Host);

@@ -86,12 +86,15 @@ namespace Quasar {
         public float Alpha { get; set; } = 1;
         public Vector3 Diffuse { get; set; } = Vector3.One;
         public Vector3 Ambient { get; set; }
-        // Text screen: the non-empty text of the visible text meshes, one line each, then the children.
+        // Text screen: the non-empty text of the visible text meshes, one line each, then the children; a row of
+        // icons (RectangleListMesh, e.g. the HUD hearts) shows as its texture's name and count ("Heart x3").
         public override void CollectText(List<string> lines) {
             if (!Visible || Alpha <= 0.01f) return;
             foreach (Mesh m in meshes) {
                 if (!m.Visible || m.Alpha <= 0.01f) continue;
                 string s = m is TextMesh ? ((TextMesh)m).Text : m is TextBoxMesh ? ((TextBoxMesh)m).Text : null;
+                RectangleListMesh r = m as RectangleListMesh;
+                if (r != null && r.Rectangles.Count > 0 && r.Texture != null) s = r.Texture.Name + " x" + r.Rectangles.Count;
                 if (!string.IsNullOrWhiteSpace(s)) lines.Add(s);
             }
             base.CollectText(lines);
@@ -159,7 +162,7 @@ namespace Quasar {
     }
 
     public static class TextureManager {
-        public static NamedStore<Texture2D> Textures { get; } = new NamedStore<Texture2D>(n => Engine.BlankTexture());
+        public static NamedStore<Texture2D> Textures { get; } = new NamedStore<Texture2D>(n => { Texture2D t = Engine.BlankTexture(); if (t != null) t.Name = n; return t; });
         public static Texture2D LoadTexture(string name) { return Textures[name]; }
     }
 

@@ -22,7 +22,7 @@ namespace AvatAAAH.Sections {
             layout=new Layout("MainMenuGroup","",ExtendedGameTemplate.Template);
             ButtonInstructions instructions=new ButtonInstructions(layout);
             instructions.AddInstructions(InputManager.MenuInputCodes.OK,"RETRY".Translate());
-            instructions.AddInstructions(InputManager.MenuInputCodes.Select,"CONTINUE".Translate());
+            instructions.AddInstructions(InputManager.MenuInputCodes.Back,"CONTINUE".Translate());
             layout.AddControl(instructions);
         }
 
