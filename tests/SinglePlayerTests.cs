@@ -77,7 +77,6 @@ namespace AvatAAAH.Tests {
             Assert.True(run.Until("TOTAL SCORE", 400));
             Assert.Contains("WORLD RANKING", run.Host.Screen);
             Assert.Contains(score.ToString(), Lines(run));
-            Assert.Contains("A RETRY   B CONTINUE", run.Host.Screen);
 
             run.Do("B", 2);
             Assert.True(run.Until("MAIN MENU"));
@@ -99,6 +98,7 @@ namespace AvatAAAH.Tests {
             Assert.Contains("A OK   B CANCEL", run.Host.Screen);
 
             run.Do("Wait 40\nA", 45); // the dialog takes buttons after 500 ms; buying is refused: the dialog is back
+            run.Do("B", 3);               // (a new one: B within its first 500 ms does nothing)
             Assert.Contains("TRIAL ENDED", run.Host.Screen);
             Assert.True(Stage.IsPaused);
             run.Do("Wait 40\nB", 45);
@@ -161,6 +161,7 @@ namespace AvatAAAH.Tests {
             Assert.True(StepTo(run, () => Game.Score > 0, 300));
             for (int i = 0; i < 3; i++) Swing(run, 0);
             Assert.True(run.Until("TOTAL SCORE", 600));
+            Assert.Contains("A RETRY   B CONTINUE", run.Host.Screen);
 
             run.Do("A", 1);
             Assert.True(run.Until("LOADING", 5));
