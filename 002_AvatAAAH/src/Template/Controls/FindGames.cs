@@ -110,11 +110,11 @@ namespace AvatAAAH.Template.Controls {
             }
             if (sessions.Count == 0) return false;
             if (InputManager.MenuPressed(Buttons.DPadUp, out who)) {
-                currentIndex = Math.Max(0, currentIndex - 1);
+                currentIndex = (currentIndex + sessions.Count - 1) % sessions.Count;
                 return true;
             }
             if (InputManager.MenuPressed(Buttons.DPadDown, out who)) {
-                currentIndex = Math.Min(sessions.Count - 1, currentIndex + 1);
+                currentIndex = (currentIndex + 1) % sessions.Count;
                 return true;
             }
             if (InputManager.MenuPressed(InputManager.MenuInputCodes.MI_CONFIRM, out who)) {

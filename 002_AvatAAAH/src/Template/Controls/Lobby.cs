@@ -93,11 +93,11 @@ namespace AvatAAAH.Template.Controls {
             }
             if (online == null) return false;
             if (InputManager.MenuPressed(Buttons.DPadUp, out who)) {
-                currentIndex = Math.Max(0, currentIndex - 1);
+                currentIndex = (currentIndex + online.PlayerNumber - 1) % online.PlayerNumber;
                 return true;
             }
             if (InputManager.MenuPressed(Buttons.DPadDown, out who)) {
-                currentIndex = Math.Min(online.PlayerNumber - 1, currentIndex + 1);
+                currentIndex = (currentIndex + 1) % online.PlayerNumber;
                 return true;
             }
             if (InputManager.MenuPressed(InputManager.MenuInputCodes.FriendRequest, out who)) {
