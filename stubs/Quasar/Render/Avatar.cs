@@ -18,8 +18,8 @@ namespace Microsoft.Xna.Framework.GamerServices {
     }
 
     public enum AvatarAnimationPreset {
-        Celebrate, Clap, Wave, Stand0, Stand1, Stand2, Stand3, Stand4, Stand5, Stand6, Stand7,
-        MaleIdleLookAround, FemaleIdleLookAround, MaleLaugh, FemaleLaugh, MaleAngry, FemaleAngry, MaleYawn, FemaleYawn
+        Celebrate, Clap, Stand0, Stand1,
+        MaleIdleLookAround, MaleLaugh, FemaleLaugh, MaleAngry, FemaleAngry, MaleYawn, FemaleYawn
     }
 
     public class AvatarAnimation {
@@ -29,7 +29,7 @@ namespace Microsoft.Xna.Framework.GamerServices {
         public void Update(TimeSpan elapsed, bool loop) { CurrentPosition += elapsed; }
     }
 
-    public enum AvatarEye { Neutral, Happy, Sad, Angry, Sheepish, LookLeft, LookRight, LookUp, LookDown }
+    public enum AvatarEye { Neutral, Happy, Sad, Angry, Sheepish, LookLeft, LookDown }
     public enum AvatarEyebrow { Neutral, Raised, Sad, Angry }
     public enum AvatarMouth { Neutral, Happy, Sad, Laughing, Shocked, PhoneticAi }
 
