@@ -49,7 +49,6 @@ namespace Quasar {
         public Element() { transform = new ElementTransform { Owner = this }; }
         public ElementTransform Transform { get { return transform; } }
         public Element Parent { get; private set; }
-        public IList<Element> Children { get { return children; } }
         public string Layer { get; private set; }
         public bool Active { get; set; } = true;
         public void addChild(Element e) {
@@ -81,7 +80,6 @@ namespace Quasar {
         public void addMesh(Mesh mesh) { meshes.Add(mesh); }
         public void addBehavior(object behavior) { behaviors.Add(behavior); }
         public Mesh Mesh { get { return meshes.Count > 0 ? meshes[0] : null; } }
-        public IList<Mesh> Meshes { get { return meshes; } }
         public bool Visible { get; set; } = true;
         public float Alpha { get; set; } = 1;
         public Vector3 Diffuse { get; set; } = Vector3.One;
@@ -105,7 +103,6 @@ namespace Quasar {
         readonly List<Element> elements = new List<Element>();
         readonly List<Light> lights = new List<Light>();
         public Scene() { }
-        public IList<Element> Elements { get { return elements; } }
         public Quasar.Elements.Camera Camera { get; set; }
         public bool Enabled { get; set; } = true;
         public void Add(Element e) { if (e != null) elements.Add(e); }
@@ -125,7 +122,7 @@ namespace Quasar {
     }
 
     public class Material {
-        public enum Priority { Background, Surface, SemiTransparent, Transparent, Overlay }
+        public enum Priority { Surface, SemiTransparent }
         List<float> floats = new List<float>();
         List<Vector4> vectors = new List<Vector4>();
         public Material() { }
