@@ -14,7 +14,6 @@ namespace Quasar.Particles {
             while (values.Count <= index) values.Add(Vector3.One);
             values[index] = value;
         }
-        public Vector3 GetValue(int index) { return index < values.Count ? values[index] : Vector3.One; }
     }
 
     public class ParticleGroup {
@@ -50,7 +49,7 @@ namespace Quasar.Particles {
 
 namespace Quasar.Particles.Emitters {
     public class RectangleEmitter : Quasar.Particles.ParticleEmitter {
-        public float width, height;
+        public float height;
     }
 }
 
@@ -85,7 +84,6 @@ namespace Quasar.Audios {
         public bool Loop { get; set; }
         public bool Started { get; private set; }
         public void Start() { Started = true; }
-        public void Stop() { Started = false; }
         public void Dispose() { Started = false; }
     }
 
@@ -94,7 +92,6 @@ namespace Quasar.Audios {
         public SoundEffect Sound { get; }
         public int PoolSize { get; }
         public float Speed { get; set; } = 1;
-        public float Volume { get; set; } = 1;
         public int StartCount { get; private set; }
         public void Start() { StartCount++; }
         public void Dispose() { }
