@@ -6,7 +6,6 @@ namespace Quasar.Elements {
         protected Matrix projection = Matrix.Identity;
         public Camera() { }
         public ElementTransform CameraTransform { get; } = new ElementTransform();
-        public Matrix Projection { get { return projection; } }
     }
 
     public class Light : Element {

@@ -186,7 +186,7 @@ namespace Quasar.Global {
         }
     }
 
-    public enum AppendNumberOptions { None, ForceZeroDigits }
+    public enum AppendNumberOptions { ForceZeroDigits }
 
     public struct Int2 {
         public int X, Y;

@@ -102,7 +102,7 @@ namespace Quasar.Meshes.Text {
     }
 
     public enum HorizontalAlignment { Left, Right, Center, LEFT = Left, RIGHT = Right, CENTERED = Center }
-    public enum VerticalAlignment { Top, Center, Bottom, UP = Top, CENTER = Center, DOWN = Bottom }
+    public enum VerticalAlignment { Center, Bottom, CENTER = Center, DOWN = Bottom }
 
     public class TextDrawProperties {
         public float Scale = 1;
