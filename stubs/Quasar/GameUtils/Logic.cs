@@ -32,10 +32,7 @@ namespace Quasar.GameUtils.Logic.Mode {
         protected MPGameSetup(TMode mode) : base(mode) { }
     }
 
-    public interface IPersistentGameData {
-        GameData CurrentGame { get; }
-        void Update();
-    }
+    public interface IPersistentGameData { }
 
     // Data kept across rounds; owns the current round (GameData).
     public abstract class PersistentGameData : IPersistentGameData, IDisposable {
