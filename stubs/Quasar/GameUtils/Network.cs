@@ -13,11 +13,11 @@ using Quasar.GameUtils.XBLIG.Network;
 
 namespace Quasar.GameUtils.Network {
     [Flags]
-    public enum SendDataOptions { None = 0, Reliable = 1, InOrder = 2, ReliableInOrder = Reliable | InOrder, Chat = 4 }
-    public enum SessionType { LAN, Online, PlayerMatch }
+    public enum SendDataOptions { Reliable = 1, InOrder = 2, ReliableInOrder = Reliable | InOrder }
+    public enum SessionType { LAN, Online }
     public enum SessionState { Lobby, InProgress, Ended }
     public enum SessionJoinError { Unknown, GamerJoinFailed, SessionFull, SessionNotFound, SessionNotJoinable }
-    public enum SessionEndReason { ClientSignedOut, HostEndedSession, RemovedByHost, Disconnected, LocalPlayerLeft }
+    public enum SessionEndReason { HostEndedSession, LocalPlayerLeft }
 
     public class GamerJoinedEventArgs : EventArgs {
         public GamerJoinedEventArgs(INetworkGamer gamer) { Gamer = gamer; }
@@ -53,16 +53,12 @@ namespace Quasar.GameUtils.Network {
         void Write(short value);
         void Write(float value);
         void Write(byte value);
-        void Write(bool value);
-        void Write(long value);
     }
     public interface IPacketReader {
         int ReadInt32();
         short ReadInt16();
         float ReadSingle();
         byte ReadByte();
-        bool ReadBoolean();
-        long ReadInt64();
     }
 
     public class PacketWriter : IPacketWriter {
@@ -73,8 +69,6 @@ namespace Quasar.GameUtils.Network {
         public void Write(short value) { writer.Write(value); }
         public void Write(float value) { writer.Write(value); }
         public void Write(byte value) { writer.Write(value); }
-        public void Write(bool value) { writer.Write(value); }
-        public void Write(long value) { writer.Write(value); }
         // Hands out the written bytes and empties the writer (as SendData does).
         public byte[] TakeData() {
             writer.Flush();
@@ -91,8 +85,6 @@ namespace Quasar.GameUtils.Network {
         public short ReadInt16() { return reader.ReadInt16(); }
         public float ReadSingle() { return reader.ReadSingle(); }
         public byte ReadByte() { return reader.ReadByte(); }
-        public bool ReadBoolean() { return reader.ReadBoolean(); }
-        public long ReadInt64() { return reader.ReadInt64(); }
     }
 
     public interface INetworkGamer : IGamer {
@@ -132,14 +124,12 @@ namespace Quasar.GameUtils.Network {
         int CurrentGamerCount { get; }
         int OpenPublicGamerSlots { get; }
         int OpenPrivateGamerSlots { get; }
-        SessionProperties SessionProperties { get; }
         bool IsAverageRoundtripTimeAvailable { get; }
         TimeSpan AverageRoundtripTime { get; }
     }
 
     public interface IAvailableSessionCollection {
         IEnumerable<IAvailableSession> Sessions { get; }
-        int Count { get; }
     }
 
     // The session service. Instance is the XBLIG (in-process) one unless Init set another.
@@ -227,7 +217,6 @@ namespace Quasar.GameUtils.Network {
         public event EventHandler<SessionEndedEventArgs> SessionEnded;
 
         public string Address { get { return hub.Address; } }
-        public SessionType SessionType { get { return hub.Type; } }
         public SessionProperties SessionProperties { get { return hub.Properties; } }
         public SessionState SessionState { get { return ended ? SessionState.Ended : hub.State; } }
         public bool IsDisposed { get; private set; }
@@ -241,7 +230,6 @@ namespace Quasar.GameUtils.Network {
         public int LocalGamersCount { get { return Locals.Count; } }
         public INetworkGamer GetGamer(int index) { return View(Members.ElementAt(index)); }
         public ILocalNetworkGamer GetLocalGamer(int index) { return View(Locals[index]); }
-        public IEnumerable<INetworkGamer> AllGamers { get { return Members.Select(r => (INetworkGamer)View(r)).ToList(); } }
         public INetworkGamer FindGamerById(byte id) {
             SessionHub.GamerRecord r = Members.FirstOrDefault(g => g.Id == id);
             return r == null ? null : View(r);
@@ -396,14 +384,12 @@ namespace Quasar.GameUtils.XBLIG.Network {
             public int CurrentGamerCount { get { return Hub.Gamers.Count; } }
             public int OpenPublicGamerSlots { get { return Hub.OpenPublicSlots; } }
             public int OpenPrivateGamerSlots { get { return Math.Min(Hub.PrivateSlots, Hub.OpenSlots); } }
-            public SessionProperties SessionProperties { get { return Hub.Properties; } }
             public bool IsAverageRoundtripTimeAvailable { get { return true; } }
             public TimeSpan AverageRoundtripTime { get { return TimeSpan.Zero; } }
         }
         private class AvailableSessionCollection : IAvailableSessionCollection {
             public List<IAvailableSession> List;
             public IEnumerable<IAvailableSession> Sessions { get { return List; } }
-            public int Count { get { return List.Count; } }
         }
 
         public static void Init(XNAGame game) { Instance = new XBLIGNetworkInterface(); }
