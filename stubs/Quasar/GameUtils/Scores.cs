@@ -7,7 +7,7 @@ using System.Text;
 using Microsoft.Xna.Framework;
 
 namespace Quasar.GameUtils.Scores {
-    public enum ScorePeriod { AllTime, Week }
+    public enum ScorePeriod { AllTime }
 
     public abstract class Highscore {
         // False: higher scores are better.
@@ -35,7 +35,7 @@ namespace Quasar.GameUtils.Scores {
 
     // Orders, prunes and searches the entries of a score manager.
     public class ScoreOrganizer<T> where T : Highscore {
-        public enum SearchMode { All, Local, Player }
+        public enum SearchMode { Local, Player }
 
         public HighscoreManager<T> ScoreManager { get; internal set; }
 
@@ -46,11 +46,6 @@ namespace Quasar.GameUtils.Scores {
         public virtual void CheckPrune(List<T> scores, ScorePeriod period, bool isAggregate) {
             int max = MaxEntryCount(period);
             if (scores.Count > max) scores.RemoveRange(max, scores.Count - max);
-        }
-
-        // Public entry for score tables: fills `space` (best first), returns the count.
-        public int GetScores(List<T> space, SearchMode searchMode, PlayerIndex playerIndex, ScorePeriod period) {
-            return GetHighscores(space, searchMode, playerIndex, period);
         }
 
         protected virtual int GetHighscores(List<T> space, SearchMode searchMode, PlayerIndex playerIndex, ScorePeriod period) {
@@ -92,12 +87,6 @@ namespace Quasar.GameUtils.XBLIG.Scores {
         protected XBLIGHighscore(string gamertag, DateTime when, bool isLocal) : base(gamertag, when, isLocal) { }
 
         // Text form "gamer;ticks;<game fields>" (how entries were shared between consoles).
-        public string Encode() {
-            var sb = new StringBuilder();
-            DoEncode(sb);
-            return sb.ToString();
-        }
-        public bool Decode(string text) { return DoDecode(text.Split(';')); }
         protected virtual void DoEncode(StringBuilder sb) {
             sb.Append(Gamer);
             sb.Append(';');
