@@ -65,14 +65,8 @@ namespace Quasar.GameUtils.Config {
         public static ConfigParameter<bool> CreateBoolParameter(string name, bool value) {
             return new ConfigParameter<bool>(name, value, s => bool.Parse(s));
         }
-        public static ConfigParameter<int> CreateIntParameter(string name, int value) {
-            return new ConfigParameter<int>(name, value, s => int.Parse(s, CultureInfo.InvariantCulture));
-        }
         public static ConfigParameter<float> CreateFloatParameter(string name, float value) {
             return new ConfigParameter<float>(name, value, s => float.Parse(s, CultureInfo.InvariantCulture));
-        }
-        public static ConfigParameter<string> CreateStringParameter(string name, string value) {
-            return new ConfigParameter<string>(name, value, s => s);
         }
     }
 
