@@ -16,7 +16,6 @@ using Quasar.Render;
 namespace Quasar.GameUtils.Game {
     // Engine section ids (the game's own ids start at 11).
     public enum GameState { MainMenu = 0, Title = 1, Start = 2, FirstMenu = 3 }
-    public enum GameSectionTypes { MainScreen = 0, InPuzzleSingle = 12, Extras = 14 }
 
     // The game: loads config/template/assets, runs the current section and the extra sections, switches sections at the
     // end of a frame when NextGameSection or NextGameSectionId was set (the last write wins).
@@ -134,7 +133,6 @@ namespace Quasar.GameUtils.Sections {
         public int Id { get; }
         public IList<Scene> Scenes { get { return scenes; } }
         public Scene MainScene { get; private set; }
-        public IList<RenderProcess> ExtraRenderProcesses { get { return renderProcesses; } }
         public RenderPass2D MainRenderPass { get { return mainRenderPass; } }
         // Initialised by the engine, or built beforehand (it has scenes).
         public bool IsLoaded { get { return loaded || scenes.Count > 0; } }
@@ -143,7 +141,6 @@ namespace Quasar.GameUtils.Sections {
             scenes.Add(scene);
             if (mainScene) MainScene = scene;
         }
-        public void RemoveScene(Scene scene) { scenes.Remove(scene); }
         public void AddExtraRenderProcess(RenderProcess process) { renderProcesses.Add(process); }
 
         public virtual void InitSection() { }
