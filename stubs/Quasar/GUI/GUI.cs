@@ -13,7 +13,7 @@ using Quasar.Language;
 
 namespace Quasar.GUI {
     public enum DialogOptions { Ok, OK = Ok, OK_Cancel, OkCancel = OK_Cancel }
-    public enum DialogResult { OK, LeftButton = OK, Cancel, RightButton = Cancel }
+    public enum DialogResult { OK, LeftButton = OK, Cancel }
 
     public abstract class Control {
         protected Control(Layout layout) { Layout = layout; }
@@ -114,9 +114,6 @@ namespace Quasar.GUI {
         }
 
         public bool IsDialogShown { get { return dialog != null; } }
-        public string DialogTitle { get { return dialog == null ? null : dialog.Title; } }
-        public string DialogText { get { return dialog == null ? null : dialog.Text; } }
-        public DialogOptions DialogOptions { get { return dialog == null ? DialogOptions.Ok : dialog.Options; } }
 
         public void ShowDialog(string title, string text, DialogOptions options, Action<DialogResult, PlayerIndex> callback) {
             ShowDialog(title, text, options, 0, callback);
@@ -185,7 +182,6 @@ namespace Quasar.GUI {
             Template t;
             return key != null && templates.TryGetValue(key, out t) ? t : Quasar.GameUtils.Template.GameTemplate.Instance;
         }
-        public Template this[string key] { get { return GetTemplate(key); } }
     }
 
     public static class TemplateManager {
@@ -207,7 +203,6 @@ namespace Quasar.GUI {
             layout.ControlAdded += AddItem;
             layout.ControlRemoved += RemoveItem;
         }
-        public Layout Layout { get { return layout; } }
 
         void AddItem(Control c) {
             if (items.ContainsKey(c)) return;
