@@ -40,7 +40,6 @@ namespace Quasar.GameUtils.XBLIG.Game {
             host = new HostGame(this, width, height);
         }
 
-        public Microsoft.Xna.Framework.Game Game { get { return host; } }
         public BaseGame BaseGame { get { return game; } }
         public GamepadCommands Commands { get; private set; }
         public TextScreen TextScreen { get; } = new TextScreen();

@@ -14,14 +14,13 @@ namespace Quasar.Input {
     // One virtual pad per player: what is held and what was pressed this frame.
     public class Gamepad {
         static readonly Gamepad[] pads = { new Gamepad(PlayerIndex.One), new Gamepad(PlayerIndex.Two), new Gamepad(PlayerIndex.Three), new Gamepad(PlayerIndex.Four) };
-        internal readonly HashSet<Buttons> down = new HashSet<Buttons>(), pressed = new HashSet<Buttons>();
+        internal readonly HashSet<Buttons> pressed = new HashSet<Buttons>();
         Gamepad(PlayerIndex index) { PlayerIndex = index; }
         public static Gamepad Instance(PlayerIndex index) { return pads[(int)index]; }
         public static bool VibrationEnabled { get; set; } = true;
         public PlayerIndex PlayerIndex { get; }
         public bool Connected { get { return true; } }
         public Vector2 LeftStick { get; internal set; }
-        public bool IsDown(Buttons b) { return down.Contains(b); }
         public bool IsPressed(Buttons b) { return pressed.Contains(b); }
         // Vibration is state only.
         public float LeftMotor { get; private set; }
@@ -32,7 +31,7 @@ namespace Quasar.Input {
             LeftMotor = left; RightMotor = right; VibrationEnd = Quasar.Global.Timer.DefaultTimer.TotalTime + milliseconds;
         }
         internal static void ClearAll() {
-            foreach (Gamepad p in pads) { p.down.Clear(); p.pressed.Clear(); p.LeftStick = Vector2.Zero; }
+            foreach (Gamepad p in pads) { p.pressed.Clear(); p.LeftStick = Vector2.Zero; }
         }
     }
 
@@ -98,7 +97,6 @@ namespace Quasar.Input {
             return false;
         }
         public static bool MenuPressed(MenuInputCodes code, out PlayerIndex who) { return MenuPressed(ButtonOf(code), out who); }
-        public static bool MenuPressed(MenuInputCodes code) { PlayerIndex p; return MenuPressed(ButtonOf(code), out p); }
 
         public static bool MenuInteract() { PlayerIndex p; return MenuInteract(out p); }
         public static bool MenuInteract(out PlayerIndex who) { return MenuPressed(Buttons.A, out who); }
@@ -175,7 +173,6 @@ namespace Quasar.Input {
             Gamepad pad = Gamepad.Instance(player);
             switch (kind) {
                 case "press":
-                    pad.down.Add(button);
                     if (frame == 0) pad.pressed.Add(button);
                     break;
                 case "stick": pad.LeftStick = stick; break;
@@ -270,8 +267,6 @@ namespace Quasar.Language {
                 return texts;
             }
         }
-        // Reads the texts again (e.g. after changing TextsFile).
-        public static void Reload() { texts = null; }
     }
 
     public static class LanguageExtender {

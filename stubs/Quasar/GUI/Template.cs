@@ -119,7 +119,6 @@ namespace Quasar.GameUtils.Template.Controls {
         public bool IsInValidState { get { return ValidPlayers.Count >= Math.Max(1, MinimumPlayers); } }
         public bool Ready(PlayerIndex index) { return ready[(int)index]; }
         public void AddPlayer(PlayerIndex index) { Set(index, true); }
-        public void RemovePlayer(PlayerIndex index) { Set(index, false); }
 
         void Set(PlayerIndex index, bool value) {
             ready[(int)index] = value;
