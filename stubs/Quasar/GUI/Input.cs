@@ -22,14 +22,7 @@ namespace Quasar.Input {
         public bool Connected { get { return true; } }
         public Vector2 LeftStick { get; internal set; }
         public bool IsPressed(Buttons b) { return pressed.Contains(b); }
-        // Vibration is state only.
-        public float LeftMotor { get; private set; }
-        public float RightMotor { get; private set; }
-        public long VibrationEnd { get; private set; }
-        public void vibrateFor(float left, float right, int milliseconds) {
-            if (!VibrationEnabled) return;
-            LeftMotor = left; RightMotor = right; VibrationEnd = Quasar.Global.Timer.DefaultTimer.TotalTime + milliseconds;
-        }
+        public void vibrateFor(float left, float right, int milliseconds) { }
         internal static void ClearAll() {
             foreach (Gamepad p in pads) { p.pressed.Clear(); p.LeftStick = Vector2.Zero; }
         }

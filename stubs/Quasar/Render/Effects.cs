@@ -32,8 +32,7 @@ namespace Quasar.Particles {
     }
 
     public class ParticleSystem : Element {
-        public string Name { get; }
-        public ParticleSystem(string name) { Name = name; }
+        public ParticleSystem(string name) { }
         // Art is blank: any named emitter is a rectangle emitter, any named group a billboard group.
         public static ParticleSystem Load(string name) { return new ParticleSystem(name); }
         public NamedStore<ParticleEmitter> Emitters { get; } = new NamedStore<ParticleEmitter>(n => new RectangleEmitter());
@@ -55,14 +54,11 @@ namespace Quasar.Particles.Emitters {
 
 namespace Quasar.Trails {
     public class Trail {
-        public Trail(ElementTransform source) { Source = source; }
-        public ElementTransform Source { get; }
-        public bool Enabled { get; set; } = true;
+        public Trail(ElementTransform source) { }
     }
 
     public class TrailSystem : Element {
-        public string Name { get; }
-        public TrailSystem(string name) { Name = name; }
+        public TrailSystem(string name) { }
         public static TrailSystem Load(string name) { return new TrailSystem(name); }
         public List<Trail> Trails { get; } = new List<Trail>();
         public Trail CreateTrail(ElementTransform source) {
@@ -70,27 +66,23 @@ namespace Quasar.Trails {
             Trails.Add(t);
             return t;
         }
-        public void DisableTrail(Trail trail) { if (trail != null) trail.Enabled = false; }
+        public void DisableTrail(Trail trail) { }
         public Quasar.Particles.ParticleGroup Group { get; } = new Quasar.Particles.PolygonGroup();
     }
 }
 
 namespace Quasar.Audios {
     public class SimpleAudio : IDisposable {
-        public SimpleAudio(SoundEffect sound) { Sound = sound; }
-        public SoundEffect Sound { get; }
+        public SimpleAudio(SoundEffect sound) { }
         public float Volume { get; set; } = 1;
         public float Speed { get; set; } = 1;
         public bool Loop { get; set; }
-        public bool Started { get; private set; }
-        public void Start() { Started = true; }
-        public void Dispose() { Started = false; }
+        public void Start() { }
+        public void Dispose() { }
     }
 
     public class PooledAudio : IDisposable {
-        public PooledAudio(SoundEffect sound, int poolSize) { Sound = sound; PoolSize = poolSize; }
-        public SoundEffect Sound { get; }
-        public int PoolSize { get; }
+        public PooledAudio(SoundEffect sound, int poolSize) { }
         public float Speed { get; set; } = 1;
         public int StartCount { get; private set; }
         public void Start() { StartCount++; }
