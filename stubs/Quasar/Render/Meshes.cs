@@ -48,8 +48,7 @@ namespace Quasar.Meshes {
         public Sized2DRectangleMesh(LayoutData layout, Texture2D texture) { Size = layout.Size; Offset = layout.Position; Texture = texture; }
         public bool UseXZCoords { get; set; }
         public Vector2 Size { get; set; }
-        public Point Tile { get; private set; }
-        public void SetTile(int x, int y, int tilesPerRow) { Tile = new Point(x, y); }
+        public void SetTile(int x, int y, int tilesPerRow) { }
     }
 
     public class RectangleListMesh : Mesh {
@@ -85,9 +84,8 @@ namespace Quasar.Meshes.Generic {
         protected QuasarShader shader;
         public PrimitiveType PrimitiveType { get; set; }
         public int PrimitiveCount { get; set; }
-        public int PreparedPrimitives { get; private set; }
         protected void initMesh(int maxVertices) { verticesBuffer = new T[maxVertices]; }
-        public void PrepareRender() { PreparedPrimitives = PrimitiveCount; }
+        public void PrepareRender() { }
         public T[] Vertices { get { return verticesBuffer; } }
     }
 }
@@ -96,8 +94,7 @@ namespace Quasar.Meshes.Text {
     // A font by name (GameTemplate.TitleFont/StandardFont); only its line height is read by callers.
     public class TextFont {
         public class Info { public float LineHeight { get; set; } }
-        public TextFont(string name, float lineHeight) { Name = name; FontInfo = new Info { LineHeight = lineHeight }; }
-        public string Name { get; }
+        public TextFont(string name, float lineHeight) { FontInfo = new Info { LineHeight = lineHeight }; }
         public Info FontInfo { get; }
     }
 
@@ -107,34 +104,25 @@ namespace Quasar.Meshes.Text {
     public class TextDrawProperties {
         public float Scale = 1;
         public Vector2 Offset;
-        public HorizontalAlignment Alignment;
-        public TextDrawProperties(HorizontalAlignment alignment) { Alignment = alignment; }
-        public TextDrawProperties(float scale, HorizontalAlignment alignment) { Scale = scale; Alignment = alignment; }
-        public TextDrawProperties(float scale, Vector2 offset, HorizontalAlignment alignment) { Scale = scale; Offset = offset; Alignment = alignment; }
-        public TextDrawProperties(Vector2 offset, HorizontalAlignment alignment) { Offset = offset; Alignment = alignment; }
+        public TextDrawProperties(HorizontalAlignment alignment) { }
+        public TextDrawProperties(float scale, HorizontalAlignment alignment) { Scale = scale; }
+        public TextDrawProperties(float scale, Vector2 offset, HorizontalAlignment alignment) { Scale = scale; Offset = offset; }
+        public TextDrawProperties(Vector2 offset, HorizontalAlignment alignment) { Offset = offset; }
     }
 
     public class TextBoxDrawProperties {
-        public HorizontalAlignment Alignment;
-        public VerticalAlignment VerticalAlignment;
-        public LayoutData Layout;
-        public float Scale;
-        public TextBoxDrawProperties(HorizontalAlignment alignment, LayoutData layout, float scale, VerticalAlignment vertical) {
-            Alignment = alignment; Layout = layout; Scale = scale; VerticalAlignment = vertical;
-        }
+        public TextBoxDrawProperties(HorizontalAlignment alignment, LayoutData layout, float scale, VerticalAlignment vertical) { }
         public TextBoxDrawProperties(HorizontalAlignment alignment, Vector2 size, float scale, VerticalAlignment vertical, Vector2 offset)
             : this(alignment, new LayoutData(offset, size), scale, vertical) { }
     }
 
     // Text kept in a StringBuilder (the game writes to it directly); Text reads/writes the same builder.
     public class TextMesh : Mesh {
-        public object Font { get; }
-        public TextDrawProperties Properties { get; }
         public StringBuilder StringBuilder { get; private set; }
         public float Scale { get; set; }
         public TextMesh(object font, TextDrawProperties properties) : this(font, properties, 64, false) { }
         public TextMesh(object font, TextDrawProperties properties, int capacity, bool dynamic) {
-            Font = font; Properties = properties; Scale = properties == null ? 1 : properties.Scale;
+            Scale = properties == null ? 1 : properties.Scale;
             if (properties != null) Offset = properties.Offset;
             StringBuilder = new StringBuilder(capacity);
         }
@@ -150,12 +138,9 @@ namespace Quasar.Meshes.Text {
     }
 
     public class TextBoxMesh : Mesh {
-        public object Font { get; }
-        public TextBoxDrawProperties Properties { get; }
         public StringBuilder StringBuilder { get; private set; }
         public TextBoxMesh(object font, TextBoxDrawProperties properties, int capacity) : this(font, properties, capacity, false) { }
         public TextBoxMesh(object font, TextBoxDrawProperties properties, int capacity, bool dynamic) {
-            Font = font; Properties = properties;
             StringBuilder = new StringBuilder(capacity);
         }
         public string Text {
@@ -172,8 +157,7 @@ namespace Quasar.Meshes.Text {
 
 namespace Quasar.Models {
     public class XMesh : Quasar.Meshes.Mesh {
-        public string ModelName { get; }
-        public XMesh(string modelName) { ModelName = modelName; }
+        public XMesh(string modelName) { }
     }
 }
 
