@@ -17,12 +17,10 @@ namespace Quasar.Scenes {
         public class PostProcessItem {
             public Material Material { get; } = new Material();
             public Vector3 Diffuse { get; set; } = Vector3.One;
-            public Texture2D Texture { get; set; }
-            public QuasarShader Shader { get; set; }
         }
         public PostProcessItem PostProcess { get; } = new PostProcessItem();
         public PostprocessScene(Texture2D texture) : this(texture, null) { }
-        public PostprocessScene(Texture2D texture, QuasarShader shader) { PostProcess.Texture = texture; PostProcess.Shader = shader; }
+        public PostprocessScene(Texture2D texture, QuasarShader shader) { }
     }
 }
 
@@ -58,8 +56,7 @@ namespace Quasar.Render {
     }
 
     public class BlurRenderProcess : RenderProcess {
-        public BlurRenderProcess(RenderTarget2D source) : base(new RenderPass2D(false)) { Source = source; }
-        public RenderTarget2D Source { get; }
+        public BlurRenderProcess(RenderTarget2D source) : base(new RenderPass2D(false)) { }
         public QuasarShader Shader { get; set; }
         public float Blur { get; set; }
         public RenderTarget2D RenderTarget { get; private set; }
@@ -67,13 +64,10 @@ namespace Quasar.Render {
     }
 
     public class SceneRenderData {
-        public SceneRenderData(Scene scene) { Scene = scene; }
-        public Scene Scene { get; }
-        public string RenderLayer { get; private set; }
-        public string IgnoreLayer { get; private set; }
+        public SceneRenderData(Scene scene) { }
         public bool ClearDepth { get; set; }
-        public void SetRenderLayer(string layer) { RenderLayer = layer; }
-        public void SetIgnoreLayer(string layer) { IgnoreLayer = layer; }
+        public void SetRenderLayer(string layer) { }
+        public void SetIgnoreLayer(string layer) { }
     }
 }
 
