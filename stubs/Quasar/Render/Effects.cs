@@ -77,8 +77,9 @@ namespace Quasar.Audios {
         public float Volume { get; set; } = 1;
         public float Speed { get; set; } = 1;
         public bool Loop { get; set; }
-        public void Start() { }
-        public void Dispose() { }
+        public bool Started { get; private set; }
+        public void Start() { Started = true; }
+        public void Dispose() { Started = false; }
     }
 
     public class PooledAudio : IDisposable {
