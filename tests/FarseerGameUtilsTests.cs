@@ -88,12 +88,12 @@ public class FarseerGameUtilsTests {
     }
 
     [Theory]
-    [InlineData(null, 0)]
-    [InlineData("<Box name='a' width='1' height='1' position='0,0'", 0)]
-    [InlineData("<Box name='a' width='1' height='1' position='0,0' /><Box name='b' isTrigger='maybe' />", 1)]
-    [InlineData("<Box name='a' width='1' height='1' position='0,0' /><Circle name='b' radius='x' position='0,0' /><Box name='c' width='1' height='1' position='0,0' />", 1)]
-    public void UnreadableFileGivesTheBodiesMadeSoFar(string elements, int bodies) {
-        Assert.Equal(bodies, (elements == null ? Load("no-such-scene", new World()) : LoadXml(elements)).Count);
+    [InlineData(null)]
+    [InlineData("<Box name='a' width='1' height='1' position='0,0'")]
+    [InlineData("<Box name='a' width='1' height='1' position='0,0' /><Box name='b' isTrigger='maybe' />")]
+    [InlineData("<Box name='a' width='1' height='1' position='0,0' /><Circle name='b' radius='x' position='0,0' /><Box name='c' width='1' height='1' position='0,0' />")]
+    public void UnreadableFileIsReported(string elements) {
+        Assert.Throws<Microsoft.Xna.Framework.Content.ContentLoadException>(() => elements == null ? Load("no-such-scene", new World()) : LoadXml(elements));
     }
 
     [Theory]

@@ -246,11 +246,13 @@ namespace AvatAAAH.Tests {
             Assert.Contains("Player2\nNOT READY\nPlayer1\nREADY\nWAITING FOR PLAYERS TO BE READY", run.Host.Screen);
         }
 
-        // Left while loading: removed when the stage starts; left while playing: removed at once.
+        // Left while loading: removed when the stage starts (also after it had reported loaded); left while playing:
+        // removed at once.
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void GamerWhoLeavesIsRemoved(bool whilePlaying) {
+        [InlineData(false, false)]
+        [InlineData(false, true)]
+        [InlineData(true, false)]
+        public void GamerWhoLeavesIsRemoved(bool whilePlaying, bool loadedFirst) {
             using var run = ToModeSelect();
             Machine m;
             if (whilePlaying) m = HostedStage(run);
@@ -260,11 +262,18 @@ namespace AvatAAAH.Tests {
                 m.Online.QuickJoin();
                 m.Gamer.IsReady = true;
                 run.Do("Start", 5);
-                Until(run, m, () => GameStage != null);
-                Assert.Equal(2, GameStage.Players.Count);
+                if (loadedFirst) {
+                    Until(run, m, () => m.Online.StageState == Online.MultiplayerStageState.Loading);
+                    m.Online.SendStageLoaded();
+                    Step(run, m, 2);
+                } else {
+                    Until(run, m, () => GameStage != null);
+                    Assert.Equal(2, GameStage.Players.Count);
+                }
             }
             m.Dispose();
             run.Do("Wait 1", 5);
+            if (loadedFirst) Assert.True(run.Until("GET READY!"));
             Assert.Single(GameStage.Players);
             Assert.Equal(StageState.Starting, GameStage.StageState);
         }

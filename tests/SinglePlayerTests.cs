@@ -7,6 +7,10 @@ using Quasar.Global;
 using AvatAAAH.Logic;
 using AvatAAAH.Logic.Mode.SinglePlayer;
 using AvatAAAH.Logic.Stage;
+using Quasar.Audios;
+using Quasar.GameUtils.Game;
+using AvatAAAH.Items.Game;
+using AvatAAAH.Scenes;
 using Xunit;
 using Stage = AvatAAAH.Logic.Stage.Stage;
 
@@ -49,6 +53,9 @@ namespace AvatAAAH.Tests {
         [Fact]
         public void PlayLandFallHurryUpToGameOverResultsAndHighScore() {
             using var run = ToStage();
+            var camera = ((StageScene)BaseGame.Instance.CurrentGameSection.MainScene).GameCamera;
+            var drumRoll = (SimpleAudio)typeof(GameCamera).GetField("drumRollSound", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(camera);
+            Assert.True(drumRoll.Started);
             Assert.Contains("Heart x3", run.Host.Screen);
             Assert.Contains("TRIAL", run.Host.Screen);
             Assert.Contains("1-1", Lines(run));
@@ -77,6 +84,7 @@ namespace AvatAAAH.Tests {
             Assert.True(run.Until("TOTAL SCORE", 400));
             Assert.Contains("WORLD RANKING", run.Host.Screen);
             Assert.Contains(score.ToString(), Lines(run));
+            Assert.False(drumRoll.Started); // the stage's camera let its looping drum roll go
 
             run.Do("B", 2);
             Assert.True(run.Until("MAIN MENU"));
@@ -152,6 +160,21 @@ namespace AvatAAAH.Tests {
             run.Do("A", 3);
             run.Do("A", 3);
             Assert.True(run.Until("MAIN MENU", 10));
+        }
+
+        // A heart lost, then the extra life at 20,000 points brings the count back to three: it is announced.
+        [Fact]
+        public void ExtraLifeAfterALostHeartIsAnnounced() {
+            using var run = ToStage();
+            Swing(run, 0);
+            Assert.True(run.Until("Heart x2", 300));
+            while (Game.Score <= 20000) {
+                Assert.True(StepTo(run, () => Jm.JumpState == JumpManager.JumpStates.Jumping, 3000));
+                Jm.PlayerEndedJump(P.Selection.Id, LandLevels.Perfect);
+                Assert.True(StepTo(run, () => Jm.JumpState != JumpManager.JumpStates.Jumping, 120));
+            }
+            Assert.Equal(3, Game.Lives);
+            Assert.True(run.Until("EXTRA LIFE", 5));
         }
 
         [Fact]

@@ -118,7 +118,8 @@ namespace Quasar {
             if (!Enabled) return;
             foreach (Element e in elements.ToArray()) e.CollectText(lines);
         }
-        public virtual void Dispose() { }
+        // The scene's elements go with it.
+        public virtual void Dispose() { foreach (Element e in elements.ToArray()) e.Dispose(); }
     }
 
     public class Material {

@@ -5,6 +5,7 @@ using FarseerPhysics.Common.Decomposition;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using Quasar.ContentPipeline;
@@ -48,7 +49,8 @@ namespace Quasar.GameUtils.Farseer {
                         bodies.Add(body);
                     }
                 }
-            } catch (Exception) {
+            } catch (Exception e) {
+                throw new ContentLoadException("Could not load the physics scene " + filename + ".", e);
             }
             return bodies;
         }

@@ -226,7 +226,10 @@ namespace AvatAAAH.Logic.Stage
     private void CheckLanding()
     {
       if ( position.Y <= stage.JumpManager.FallHeight )
+      {
         Fall();
+        return;
+      }
 
       if ( GameMath.Between( Math.Min( lastPosition.Y, position.Y ), Math.Max( lastPosition.Y, position.Y ), stage.JumpManager.TargetPlatform.Position.Y ) )
       { // check for collision

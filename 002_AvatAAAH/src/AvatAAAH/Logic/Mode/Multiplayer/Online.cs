@@ -648,6 +648,7 @@ namespace AvatAAAH.Logic.Mode.Multiplayer
                         break;
                     case MultiplayerStageState.Loading:
                         playersToRemove.Add(e.Gamer.Id);
+                        readyPlayers.Remove(e.Gamer);
                         break;
                     case MultiplayerStageState.Finished:
                         break;

@@ -39,7 +39,7 @@ namespace AvatAAAH.Logic.Mode.Multiplayer
 		private static PlayerAirUpdatePacket receivePacket = new PlayerAirUpdatePacket();
 
 		protected PlayerAirUpdatePacket()
-			: base(NetworkPacketType.PlayerAirUpdate, SendDataOptions.Reliable)
+			: base(NetworkPacketType.PlayerAirUpdate, SendDataOptions.ReliableInOrder)
 		{
 		}
 

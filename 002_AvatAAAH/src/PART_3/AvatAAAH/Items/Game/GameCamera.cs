@@ -140,6 +140,11 @@ namespace AvatAAAH.Items.Game
                 cameraSwooshSound.Dispose();
                 cameraSwooshSound = null;
             }
+            if (drumRollSound != null)
+            {
+                drumRollSound.Dispose();
+                drumRollSound = null;
+            }
             base.Dispose();
         }
     }

@@ -514,8 +514,8 @@ namespace AvatAAAH.Items.Game
                     //Extra lives
                     msg.DrawMessage(@"EXTRA LIFE");
                     extraLifeVoice.Start();
-                    lives = cgd.Lives;
                 }
+                lives = cgd.Lives;
 
             }
 
