@@ -9,7 +9,7 @@ using Quasar.GUI;
 
 namespace Quasar.GameUtils.Game {
     public enum GamerPresenceMode {
-        AtMenu, AtMenus = AtMenu, Menu = AtMenu, Menus = AtMenu, OnTheMenu = AtMenu,
+        AtMenu,
         InGarage, Loading, AdventureMode
     }
 

@@ -19,13 +19,13 @@ namespace AvatAAAH.Sections
 	{
 		public ExtrasSection()
 			:
-			base( 14, new Layout( "", LanguageManager.Texts[ "EXTRAS_TITLE" ], ExtendedGameTemplate.Template ) )
+			base( ExtendedGameState.Extras, new Layout( "", LanguageManager.Texts[ "EXTRAS_TITLE" ], ExtendedGameTemplate.Template ) )
 		{
 			Group mainMenuGroup = new Group( this.Layout );
 			mainMenuGroup.SetId( "MainMenuGroup" );
 
 			this.Layout.AddButton( mainMenuGroup, "HowToPlay", "HOW_TO_PLAY_CAPS".Translate(), this.HowToPlayButtonClick );
-			this.Layout.AddButton( mainMenuGroup, "Settings", "SETTINGS_CAPS".Translate(), delegate( Quasar.GUI.Controls.GroupControls.Button b, PlayerIndex p ) { BaseGame.Instance.NextGameSectionId = 13; } );
+			this.Layout.AddButton( mainMenuGroup, "Settings", "SETTINGS_CAPS".Translate(), delegate( Quasar.GUI.Controls.GroupControls.Button b, PlayerIndex p ) { BaseGame.Instance.NextGameSectionId = ExtendedGameState.Settings; } );
 			this.Layout.AddButton( mainMenuGroup, "Credits", "CREDITS_CAPS".Translate(), delegate( Quasar.GUI.Controls.GroupControls.Button b, PlayerIndex p ) { BaseGame.Instance.NextGameSection = new CreditsSection( this.Id, ExtendedGameTemplate.Template ); } );
 			this.Layout.AddButton( mainMenuGroup, "OtherGames", "OTHER_GAMES_CAPS".Translate(), delegate( Quasar.GUI.Controls.GroupControls.Button b, PlayerIndex p ) { BaseGame.Instance.NextGameSection = new OtherGamesSection( Id, AvatarJumpGame.AntialiasPass, "Ninja Showdown" ); } );
 
@@ -63,7 +63,7 @@ namespace AvatAAAH.Sections
 
 		public override void MainLoop()
 		{
-			Player.SetPresence( GamerPresenceMode.AtMenus );
+			Player.SetPresence( GamerPresenceMode.AtMenu );
 
 			base.MainLoop();
 		}

@@ -22,7 +22,7 @@ namespace AvatAAAH.Sections
         private ProHighscores<GameHighscore> highScores;
 
         public HighScoresSection()
-            : base(32, new Layout("",LanguageManager.Texts["HIGH_SCORES_CAPS"], ExtendedGameTemplate.Template))
+            : base(ExtendedGameState.HighScores, new Layout("",LanguageManager.Texts["HIGH_SCORES_CAPS"], ExtendedGameTemplate.Template))
         {
             highScores = new ProHighscores<GameHighscore>(GameScoreManager.Instance,Layout);
             highScores.OnCancel += new Action<ProHighscores<GameHighscore>, Microsoft.Xna.Framework.PlayerIndex>(highScores_OnCancel);
@@ -49,7 +49,7 @@ namespace AvatAAAH.Sections
 
         private void GoBack()
         {
-            BaseGame.Instance.NextGameSectionId = 0;
+            BaseGame.Instance.NextGameSectionId = (int)GameState.MainMenu;
         }
 
         public override void MainLoop()

@@ -16,7 +16,7 @@ using Microsoft.Xna.Framework;
 namespace AvatAAAH.Sections {
 	class LoadingSection : GUISection {
 		#region LoadingSection Constructors
-		public LoadingSection() : base((int)ExtendedGameState.Loading, new Layout("", "", ExtendedGameTemplate.Template)) {
+		public LoadingSection() : base(ExtendedGameState.Loading, new Layout("", "", ExtendedGameTemplate.Template)) {
 			loader = new StageLoader(Layout);
 			loader.NeedsUserConfirm = false;
 			loader.LoadFinished += OnFinishLoad;

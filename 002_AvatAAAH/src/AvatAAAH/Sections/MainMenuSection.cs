@@ -44,14 +44,14 @@ namespace AvatAAAH.Sections {
 				purchaseButtonRemoved = false;
 			}
 			Layout.AddButton(main, "HighScores", LanguageExtender.Translate("HIGH_SCORES_CAPS"), HighScoresButtonClick);
-			Layout.AddButton(main, "Extras", LanguageExtender.Translate("EXTRAS_CAPS"), (b, whoPressed) => { InputManager.SetIndex(whoPressed); ((BaseGame)Engine.Game).NextGameSectionId = (int)ExtendedGameState.Extras; });
+			Layout.AddButton(main, "Extras", LanguageExtender.Translate("EXTRAS_CAPS"), (b, whoPressed) => { InputManager.SetIndex(whoPressed); ((BaseGame)Engine.Game).NextGameSectionId = ExtendedGameState.Extras; });
 			Layout.AddButton(main, "Exit", LanguageExtender.Translate("EXIT_CAPS"), (b, p) => { PromptExit(p); });
 			Layout.AddControl(main);
 
 			
-			ButtonInstructions b6 = new ButtonInstructions(Layout);
-			b6.AddInstructions(InputManager.MenuInputCodes.MenuAccept, LanguageExtender.Translate("OK"));
-			Layout.AddControl(b6);
+			ButtonInstructions instructions = new ButtonInstructions(Layout);
+			instructions.AddInstructions(InputManager.MenuInputCodes.MenuAccept, LanguageExtender.Translate("OK"));
+			Layout.AddControl(instructions);
 
 			Layout.OnCancel += (l, p) => { PromptExit(p); return true; };
 		}
@@ -96,7 +96,7 @@ namespace AvatAAAH.Sections {
 			GameManager.SetSetup(gameSetup);
 			GameManager.StartGame();
 			GameManager.PrepareNextRound();
-			BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.Loading;
+			BaseGame.Instance.NextGameSectionId = ExtendedGameState.Loading;
 		}
         private void MultiplayerButtonClick(Button button, PlayerIndex whoPressed)
         {
@@ -124,7 +124,7 @@ namespace AvatAAAH.Sections {
 		
         public override void MainLoop()
         {
-			Quasar.GameUtils.Player.Player.SetPresence(GamerPresenceMode.OnTheMenu);
+			Quasar.GameUtils.Player.Player.SetPresence(GamerPresenceMode.AtMenu);
 			CheckPurchaseButton();
 			base.MainLoop();
         }

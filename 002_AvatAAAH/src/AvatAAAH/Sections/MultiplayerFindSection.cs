@@ -18,7 +18,7 @@ namespace AvatAAAH.Sections
         private FindGames findGames;
 
         public MultiplayerFindSection()
-	        : base(27, new Layout("Garage",LanguageManager.Texts["FIND_GAMES_TITLE"], ExtendedGameTemplate.Template))
+	        : base(ExtendedGameState.MultiplayerFind, new Layout("Garage",LanguageManager.Texts["FIND_GAMES_TITLE"], ExtendedGameTemplate.Template))
         {
             findGames = new FindGames(Layout);
             findGames.OnJoined += new System.Action<FindGames>(OnJoined);

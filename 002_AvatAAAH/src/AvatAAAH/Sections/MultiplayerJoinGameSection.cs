@@ -20,15 +20,15 @@ namespace AvatAAAH.Sections {
         public MultiplayerJoinGameSection():base(ExtendedGameState.MultiplayerJoinInvited,new Layout("Garage",LanguageManager.Texts["MULTIPLAYER_TITLE"],ExtendedGameTemplate.Template)) {
             joinGameStatus=new JoinGameStatus(Layout);
             Layout.AddControl(joinGameStatus);
-            TaskManager.Post(Search,null,SearchFinished);
+            TaskManager.Post(JoinInvited,null,JoinFinished);
         }
 
-        private void Search(object parameters) {
+        private void JoinInvited(object parameters) {
             MultiplayerPersistentGameData persistentData=(MultiplayerPersistentGameData)GameManager.PersistentData;
             success=persistentData.Online.JoinInvited(out error);
         }
 
-        private void SearchFinished(object parameters) {
+        private void JoinFinished(object parameters) {
             if(success) {
                 BaseGame.Instance.NextGameSection=new MultiplayerLobbySection();
                 return;

@@ -19,7 +19,7 @@ namespace AvatAAAH.Sections {
     class MultiplayerModeSelectSection : GUISection {
 
         public MultiplayerModeSelectSection()
-            : base((int)ExtendedGameState.MultiplayerModeSelect, new Layout("Menu", LanguageManager.Texts["MULTIPLAYER_TITLE"], ExtendedGameTemplate.Template)) {
+            : base(ExtendedGameState.MultiplayerModeSelect, new Layout("Menu", LanguageManager.Texts["MULTIPLAYER_TITLE"], ExtendedGameTemplate.Template)) {
             Group mainGroup = new Group(Layout);
             mainGroup.SetId("MainMenuGroup");
             Layout.AddButton(mainGroup, "QuickJoin", "QUICK_JOIN".Translate(), QuickJoinButtonClick);
@@ -55,8 +55,7 @@ namespace AvatAAAH.Sections {
 
         public void HostPublicGameButtonClick(Button button, Microsoft.Xna.Framework.PlayerIndex whoPressed) {
             MultiplayerPersistentGameData pd = GameManager.PersistentData as MultiplayerPersistentGameData;
-            HostMode hostmode = HostMode.Public;
-            bool result = pd.Online.SetupMultiplayer(hostmode);
+            bool result = pd.Online.SetupMultiplayer(HostMode.Public);
             if (result) {
                 BaseGame.Instance.NextGameSection = new MultiplayerLobbySection();
             } else {
@@ -66,8 +65,7 @@ namespace AvatAAAH.Sections {
 
         public void HostPrivateGameButtonClick(Button button, Microsoft.Xna.Framework.PlayerIndex whoPressed) {
             MultiplayerPersistentGameData pd = GameManager.PersistentData as MultiplayerPersistentGameData;
-            HostMode hostmode = HostMode.Private;
-            bool result = pd.Online.SetupMultiplayer(hostmode);
+            bool result = pd.Online.SetupMultiplayer(HostMode.Private);
             if (result) {
                 BaseGame.Instance.NextGameSection = new MultiplayerLobbySection();
             } else {
@@ -80,7 +78,7 @@ namespace AvatAAAH.Sections {
         }
 
         public override void MainLoop() {
-            Player.SetPresence(Quasar.GameUtils.Game.GamerPresenceMode.Menu);
+            Player.SetPresence(Quasar.GameUtils.Game.GamerPresenceMode.AtMenu);
             base.MainLoop();
         }
     }

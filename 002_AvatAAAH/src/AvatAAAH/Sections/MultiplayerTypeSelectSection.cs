@@ -16,7 +16,7 @@ namespace AvatAAAH.Sections
 {
     class MultiplayerTypeSelectSection : GUISection
     {
-        public MultiplayerTypeSelectSection() : base((int)ExtendedGameState.MultiplayerTypeSelect, new Layout("", "MULTIPLAYER".Translate(), ExtendedGameTemplate.Template))
+        public MultiplayerTypeSelectSection() : base(ExtendedGameState.MultiplayerTypeSelect, new Layout("", "MULTIPLAYER".Translate(), ExtendedGameTemplate.Template))
         {
             InputManager.ClearIndices();
 
@@ -35,11 +35,11 @@ namespace AvatAAAH.Sections
 
             Layout.AddControl(mainMenuGroup);
 
-            ButtonInstructions active = new ButtonInstructions(Layout);
-            active.AddInstructions(InputManager.MenuInputCodes.Accept, "OK".Translate());
-            active.AddInstructions(InputManager.MenuInputCodes.Back, "BACK".Translate());
+            ButtonInstructions instructions = new ButtonInstructions(Layout);
+            instructions.AddInstructions(InputManager.MenuInputCodes.Accept, "OK".Translate());
+            instructions.AddInstructions(InputManager.MenuInputCodes.Back, "BACK".Translate());
 
-            Layout.AddControl(active);
+            Layout.AddControl(instructions);
             
             Layout.OnCancel += (l,p) =>
 	        {
@@ -57,7 +57,7 @@ namespace AvatAAAH.Sections
 
             Quasar.GameUtils.Logic.Mode.GameManager.SetSetup (setup);
 
-            BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.PlayerSelect;
+            BaseGame.Instance.NextGameSectionId = ExtendedGameState.PlayerSelect;
         }
 
         private void XboxLiveButtonClick(Button button, PlayerIndex whoPressed)
@@ -74,7 +74,7 @@ namespace AvatAAAH.Sections
 
                 Quasar.GameUtils.Logic.Mode.GameManager.SetSetup(setup);
 
-                BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.PlayerSelect;
+                BaseGame.Instance.NextGameSectionId = ExtendedGameState.PlayerSelect;
             }
         }
 
@@ -92,7 +92,7 @@ namespace AvatAAAH.Sections
 
                 Quasar.GameUtils.Logic.Mode.GameManager.SetSetup(setup);
 
-                BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.PlayerSelect;
+                BaseGame.Instance.NextGameSectionId = ExtendedGameState.PlayerSelect;
             }
         }
 
@@ -111,7 +111,7 @@ namespace AvatAAAH.Sections
 
         public override void MainLoop()
         {
-            Player.SetPresence(GamerPresenceMode.Menus);
+            Player.SetPresence(GamerPresenceMode.AtMenu);
             
             base.MainLoop();
         }

@@ -23,13 +23,13 @@ namespace AvatAAAH.Sections
         public PlayerSelect PlayerSelect { get { return playerSelect; } }
 
         public PlayerSelectSection()
-            : base((int)ExtendedGameState.PlayerSelect, new Layout("PlayerSelect", "PLAYER_SELECT".Translate(), ExtendedGameTemplate.Template))
+            : base(ExtendedGameState.PlayerSelect, new Layout("PlayerSelect", "PLAYER_SELECT".Translate(), ExtendedGameTemplate.Template))
         {
             playerSelect = new PlayerSelect(Layout);
 
-            var game = GameManager.CurrentSetup as MultiplayerGameSetup;
+            var setup = GameManager.CurrentSetup as MultiplayerGameSetup;
 
-            switch (game.MultiplayerMode)
+            switch (setup.MultiplayerMode)
             {
                 case MultiplayerModes.Local:
                     playerSelect.PlayerLevel = PlayerLevel.SignedIn;
@@ -65,25 +65,25 @@ namespace AvatAAAH.Sections
 
         private bool playerSelect_OnAccept(PlayerSelect playerSelect)
         {
-            MultiplayerGameSetup game = GameManager.CurrentSetup as MultiplayerGameSetup;
+            MultiplayerGameSetup setup = GameManager.CurrentSetup as MultiplayerGameSetup;
 
-            game.SetPlayers(playerSelect.ValidPlayers);
+            setup.SetPlayers(playerSelect.ValidPlayers);
             InputManager.SetIndices(playerSelect.ValidPlayers);
 
-            switch (game.MultiplayerMode)
+            switch (setup.MultiplayerMode)
             {
                 case MultiplayerModes.Local:
 
                     GameManager.StartGame();
                     GameManager.PrepareNextRound();
-                    BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.Loading;
+                    BaseGame.Instance.NextGameSectionId = ExtendedGameState.Loading;
                     break;
 
                 default:
                     GameManager.StartGame();
                     var pgd = GameManager.PersistentData as MultiplayerPersistentGameData;
 
-                    switch (game.MultiplayerMode)
+                    switch (setup.MultiplayerMode)
                     {
                         case MultiplayerModes.LAN:
                             pgd.InitOnline(SessionType.LAN);

@@ -22,7 +22,7 @@ namespace AvatAAAH.Sections {
         Selector musicSelector;
         Selector vibrationSelector;
 
-        public SettingsSection() : base((int)ExtendedGameState.Settings, new Layout("", LanguageManager.Texts["SETTINGS_TITLE"], ExtendedGameTemplate.Template)) {
+        public SettingsSection() : base(ExtendedGameState.Settings, new Layout("", LanguageManager.Texts["SETTINGS_TITLE"], ExtendedGameTemplate.Template)) {
             Group mainGroup = new Group(Layout);
             mainGroup.SetId("MainMenuGroup");
             audioSelector = Layout.AddSelector(mainGroup, "Audio", "AUDIO_VOLUME".Translate());
@@ -41,7 +41,7 @@ namespace AvatAAAH.Sections {
 
         void OnGraphicsClick(Button arg1, Microsoft.Xna.Framework.PlayerIndex arg2) {
             Apply();
-            BaseGame.Instance.NextGameSectionId = (int)ExtendedGameState.Graphics;
+            BaseGame.Instance.NextGameSectionId = ExtendedGameState.Graphics;
         }
 
         private void FillVibration() {
@@ -105,7 +105,7 @@ namespace AvatAAAH.Sections {
         }
 
         public override void MainLoop() {
-            Player.SetPresence(GamerPresenceMode.Menu);
+            Player.SetPresence(GamerPresenceMode.AtMenu);
             base.MainLoop();
         }
     }

@@ -49,7 +49,7 @@ namespace AvatAAAH.Sections {
     bool slowdown = false;
 
     public StageSection(AvatAAAH.Logic.Stage.Stage stage) :
-        base((int)ExtendedGameState.Playing) {
+        base(ExtendedGameState.Playing) {
       StorageManager.Instance.SaveEnabled = false;
 
       GameManager.CurrentGame.OnStageFinished += OnStageFinished;
@@ -150,7 +150,7 @@ namespace AvatAAAH.Sections {
     }
 
     private void Retry() {
-      BaseGame.Instance.NextGameSectionId = 12;
+      BaseGame.Instance.NextGameSectionId = ExtendedGameState.Loading;
     }
 
     bool OnResume(Layout layout, Microsoft.Xna.Framework.PlayerIndex whoPressed) { Resume(); return true; }
@@ -242,7 +242,7 @@ namespace AvatAAAH.Sections {
 
     private void Finish(bool retry) {
       if (retry) {
-        BaseGame.Instance.NextGameSectionId = 12;
+        BaseGame.Instance.NextGameSectionId = ExtendedGameState.Loading;
       } else {
         MultiplayerPersistentGameData persistentData = GameManager.PersistentData as MultiplayerPersistentGameData;
 
@@ -270,8 +270,8 @@ namespace AvatAAAH.Sections {
             float timeGoingDown = (-vy + (float)Math.Sqrt(vy * vy - 4f * ay * deltaY)) / (2 * ay);
             timeGoingUp = Math.Max(timeGoingUp, timeGoingDown);
             if (timeGoingUp <= 0.0575f) {
-              float dx = p.Position.X + p.EffectiveSpeed.X * timeGoingUp + p.Acceleration.X * timeGoingUp * timeGoingUp;
-              float deltaX = Math.Abs(dx - stage.JumpManager.TargetPlatform.Position.X);
+              float landingX = p.Position.X + p.EffectiveSpeed.X * timeGoingUp + p.Acceleration.X * timeGoingUp * timeGoingUp;
+              float deltaX = Math.Abs(landingX - stage.JumpManager.TargetPlatform.Position.X);
               if (deltaX <= 0.21000001f) {
                 slowdown = true;
               }

@@ -19,7 +19,7 @@ namespace AvatAAAH.Template.Controls {
         JoinGameStatus status;
         public JoinGameStatusItem(JoinGameStatus status) {
             this.status = status;
-            LayoutData ld = new LayoutData(new Vector2(0, -Engine.GUIWidth * 0.025f), new Vector2(Engine.GUIWidth * 0.3f + ((Quasar.GUI.Template)GameTemplate.Instance).GetButtonSize(null).X, Engine.GUIHeight * 0.5f - 10));
+            LayoutData ld = new LayoutData(new Vector2(0, -Engine.GUIWidth * 0.025f), new Vector2(Engine.GUIWidth * 0.3f + GameTemplate.Instance.GetButtonSize(null).X, Engine.GUIHeight * 0.5f - 10));
             statusText = new TextBoxMesh(GameTemplate.TitleFont, new TextBoxDrawProperties(HorizontalAlignment.Right, ld, 1, VerticalAlignment.Bottom), 64);
             statusText.Diffuse = GameTemplate.TitleColor;
             statusText.Text = "JOINING".Translate();

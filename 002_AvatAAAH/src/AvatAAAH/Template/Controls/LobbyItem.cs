@@ -157,13 +157,13 @@ namespace AvatAAAH.Template.Controls
             LayoutData mainLayout = new LayoutData(new Vector2(0, -Engine.GUIHeight * 0.05f), 
                 new Vector2(Engine.GUIWidth * 0.3f + GameTemplate.Instance.GetButtonSize(null).X, Engine.GUIHeight * 0.65f));
             InsideBorderLayout(mainLayout, 0, out mainLayout);
-            LayoutData buttonsLayout, tempLayout;
-            VerticalFloatFixedLayout(mainLayout, 70, 0, out tempLayout, out buttonsLayout);
+            LayoutData playersLayout, countdownLayout;
+            VerticalFloatFixedLayout(mainLayout, 70, 0, out countdownLayout, out playersLayout);
 
             for (int i = 0; i < 4; i++)
             {
                 LayoutData playerLayout;
-                GridLayout(buttonsLayout, 2, 2, 12, i, out playerLayout);
+                GridLayout(playersLayout, 2, 2, 12, i, out playerLayout);
                 LobbyPlayerItem item = new LobbyPlayerItem(playerLayout, i);
                 item.Visible = false;
                 addChild(item);
@@ -171,7 +171,7 @@ namespace AvatAAAH.Template.Controls
             }
 
             countdownText = new TextBoxMesh(GameTemplate.StandardFont,
-                new TextBoxDrawProperties(HorizontalAlignment.CENTERED, tempLayout, 1, VerticalAlignment.CENTER), 64, true);
+                new TextBoxDrawProperties(HorizontalAlignment.CENTERED, countdownLayout, 1, VerticalAlignment.CENTER), 64, true);
             countdownText.Diffuse = GameTemplate.TitleColor;
             countdownItem = new RenderItem(countdownText);
             addChild(countdownItem);

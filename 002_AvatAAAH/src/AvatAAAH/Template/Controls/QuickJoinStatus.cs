@@ -24,7 +24,7 @@ namespace AvatAAAH.Template.Controls {
         QuickJoinStatus status;
         public QuickJoinStatusItem(QuickJoinStatus status) {
             this.status = status;
-            LayoutData ld = new LayoutData(new Vector2(0, -Engine.GUIWidth * 0.025f), new Vector2(Engine.GUIWidth * 0.3f + ((Quasar.GUI.Template)GameTemplate.Instance).GetButtonSize(null).X, Engine.GUIHeight * 0.5f-10));
+            LayoutData ld = new LayoutData(new Vector2(0, -Engine.GUIWidth * 0.025f), new Vector2(Engine.GUIWidth * 0.3f + GameTemplate.Instance.GetButtonSize(null).X, Engine.GUIHeight * 0.5f-10));
             statusText = new TextBoxMesh(GameTemplate.TitleFont, new TextBoxDrawProperties(HorizontalAlignment.Right, ld, 1, VerticalAlignment.Bottom), 64);
             statusText.Diffuse = GameTemplate.TitleColor;
             addMesh(statusText);
