@@ -5,6 +5,7 @@ using Quasar.Render;
 using Quasar.Render.Passes;
 using Quasar.Elements;
 using Quasar.Global;
+using AvatAAAH.Logic;
 using AvatAAAH.Logic.Stage;
 using Quasar.Shaders;
 
@@ -39,9 +40,9 @@ namespace AvatAAAH.Scenes
 
                 int world = stage.JumpManager.CurrentWorld;
                 if (stage.JumpManager.IsMultiplayer)
-                    world = stage.JumpManager.JumpIndex / 5;
-                Vector3 forest;
-                Vector3 bgColor = StageScene.GetWorldDiffuse(world, 1, !stage.JumpManager.IsMultiplayer, out forest);
+                    world = stage.JumpManager.JumpIndex / GameGlobals.JumpsPerWorld;
+                Vector3 fogColor;
+                Vector3 bgColor = StageScene.GetWorldDiffuse(world, 1, !stage.JumpManager.IsMultiplayer, out fogColor);
                 PostProcess.Diffuse = GameMath.Approximate(PostProcess.Diffuse, bgColor, 0.3f * Timer.DefaultTimer.LastIntervalSeconds);
             }
 

@@ -357,7 +357,7 @@ namespace AvatAAAH.Scenes
 
             if (stage.JumpManager.IsMultiplayer)
             {
-                world = stage.JumpManager.JumpIndex / 5;
+                world = stage.JumpManager.JumpIndex / GameGlobals.JumpsPerWorld;
             }
 
             Vector3 newFogColor;

@@ -15,7 +15,7 @@ namespace AvatAAAH.Scores
 	class GameScoreOrganizer : ScoreOrganizer<GameHighscore>
 	{
 		private Dictionary<string, int> usedNames = new Dictionary<string, int>( 50 );
-		private List<GameHighscore> names = new List<GameHighscore>( 50 );
+		private List<GameHighscore> uniqueScores = new List<GameHighscore>( 50 );
 
 		public override void NotifyScores( PlayerIndex who )
 		{
@@ -41,7 +41,7 @@ namespace AvatAAAH.Scores
 				
 				int max = this.MaxEntryCount( period );
 				int count = 0;
-				names.Clear();
+				uniqueScores.Clear();
 				this.usedNames.Clear();
 
 				foreach ( GameHighscore ghs in scores )
@@ -53,17 +53,17 @@ namespace AvatAAAH.Scores
 							count++;
 							if ( count <= max )
 							{
-								names.Add( ghs );
+								uniqueScores.Add( ghs );
 								this.usedNames.Add( ghs.Gamer, 1 );
 							}
 						}
 					}
 				}
 
-				if ( names.Count != scores.Count )
+				if ( uniqueScores.Count != scores.Count )
 				{
 					scores.Clear();
-					scores.AddRange( names );
+					scores.AddRange( uniqueScores );
 				}
 			}
 			else

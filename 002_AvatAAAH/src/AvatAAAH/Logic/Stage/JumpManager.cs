@@ -50,9 +50,9 @@ namespace AvatAAAH.Logic.Stage
 
         #region Private fields
 
-        private event Action landJustOnEdge;
+        private event Action successfulJump;
         private event Action<int, LandLevels> endJump;
-        private event Action landInTheAir;
+        private event Action failedJump;
         private JumpStates jumpState = JumpStates.ReadyForNextJump;
 
         private bool isMultiplayer;
@@ -123,86 +123,20 @@ namespace AvatAAAH.Logic.Stage
 
         public event Action OnSuccessfulJump
         {
-            add
-            {
-                Action handler = landJustOnEdge;
-                Action assumed;
-                do
-                {
-                    assumed = handler;
-                    Action newHandler = (Action)Delegate.Combine(assumed, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref landJustOnEdge, newHandler, assumed);
-                }
-                while (handler != assumed);
-            }
-            remove
-            {
-                Action handler = landJustOnEdge;
-                Action assumed;
-                do
-                {
-                    assumed = handler;
-                    Action newHandler = (Action)Delegate.Remove(assumed, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref landJustOnEdge, newHandler, assumed);
-                }
-                while (handler != assumed);
-            }
+            add { successfulJump += value; }
+            remove { successfulJump -= value; }
         }
 
         public event Action<int, LandLevels> OnPlayerEndsJump
         {
-            add
-            {
-                Action<int, LandLevels> handler = endJump;
-                Action<int, LandLevels> assumed;
-                do
-                {
-                    assumed = handler;
-                    Action<int, LandLevels> newHandler = (Action<int, LandLevels>)Delegate.Combine(assumed, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref endJump, newHandler, assumed);
-                }
-                while (handler != assumed);
-            }
-            remove
-            {
-                Action<int, LandLevels> handler = endJump;
-                Action<int, LandLevels> assumed;
-                do
-                {
-                    assumed = handler;
-                    Action<int, LandLevels> newHandler = (Action<int, LandLevels>)Delegate.Remove(assumed, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref endJump, newHandler, assumed);
-                }
-                while (handler != assumed);
-            }
+            add { endJump += value; }
+            remove { endJump -= value; }
         }
 
         public event Action OnFailedJump
         {
-            add
-            {
-                Action handler = landInTheAir;
-                Action assumed;
-                do
-                {
-                    assumed = handler;
-                    Action newHandler = (Action)Delegate.Combine(assumed, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref landInTheAir, newHandler, assumed);
-                }
-                while (handler != assumed);
-            }
-            remove
-            {
-                Action handler = landInTheAir;
-                Action assumed;
-                do
-                {
-                    assumed = handler;
-                    Action newHandler = (Action)Delegate.Remove(assumed, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref landInTheAir, newHandler, assumed);
-                }
-                while (handler != assumed);
-            }
+            add { failedJump += value; }
+            remove { failedJump -= value; }
         }
 
         #endregion // Events
@@ -337,20 +271,20 @@ namespace AvatAAAH.Logic.Stage
 
             int windAxis = GameMath.Random.Next(4);
 
-            int windLevelX = 0;
-            int windLevelY = 0;
+            int gravityLevel = 0;
+            int windLevel = 0;
             switch (windAxis)
             {
                 case 0:
                 case 1:
-                    windLevelX = GameMath.Random.Next(minWindLevel, maxWindLevel + 1) * (GameMath.Random.NextBool() ? 1 : -1);
+                    gravityLevel = GameMath.Random.Next(minWindLevel, maxWindLevel + 1) * (GameMath.Random.NextBool() ? 1 : -1);
                     break;
                 case 2:
-                    windLevelY = GameMath.Random.Next(minWindLevel, maxWindLevel + 1) * (GameMath.Random.NextBool() ? 1 : -1);
+                    windLevel = GameMath.Random.Next(minWindLevel, maxWindLevel + 1) * (GameMath.Random.NextBool() ? 1 : -1);
                     break;
                 case 3:
-                    windLevelX = GameMath.Random.Next(minWindLevel, maxWindLevel + 1) * (GameMath.Random.NextBool() ? 1 : -1);
-                    windLevelY = GameMath.Random.Next(minWindLevel, maxWindLevel + 1) * (GameMath.Random.NextBool() ? 1 : -1);
+                    gravityLevel = GameMath.Random.Next(minWindLevel, maxWindLevel + 1) * (GameMath.Random.NextBool() ? 1 : -1);
+                    windLevel = GameMath.Random.Next(minWindLevel, maxWindLevel + 1) * (GameMath.Random.NextBool() ? 1 : -1);
                     break;
             };
 
@@ -366,9 +300,9 @@ namespace AvatAAAH.Logic.Stage
             else
                 width = PlatformWidths.Smallest;
 
-            environmentSettings.Gravity = windLevelX;
+            environmentSettings.Gravity = gravityLevel;
             environmentSettings.Width = width;
-            environmentSettings.Wind = windLevelY;
+            environmentSettings.Wind = windLevel;
         }
 
         private struct WorldSettings
@@ -531,21 +465,21 @@ namespace AvatAAAH.Logic.Stage
 
         private void EndJump()
         {
-            bool inAir = true;
+            bool allFailed = true;
 
             foreach (var x in landedPlayers)
                 if (x.Value != LandLevels.Failed)
-                    inAir = false;
+                    allFailed = false;
 
-            if (inAir)
+            if (allFailed)
             {
-                if (landInTheAir != null)
-                    landInTheAir();
+                if (failedJump != null)
+                    failedJump();
             }
             else
             {
-                if (landJustOnEdge != null)
-                    landJustOnEdge();
+                if (successfulJump != null)
+                    successfulJump();
             }
         }
 
@@ -572,7 +506,7 @@ namespace AvatAAAH.Logic.Stage
 
             if (!isMultiplayer)
             {
-                if (jumpIndex >= 5)
+                if (jumpIndex >= GameGlobals.JumpsPerWorld)
                 {
                     worldIndex++;
                     jumpIndex = 0;
@@ -652,7 +586,7 @@ namespace AvatAAAH.Logic.Stage
             ropeLength = ropeVector.Length();
             ropeAngle = GameMath.VectorAngle(ropeVector);
             ropeConnectionPoint = new Vector2(startPlatform.JumpPoint, startPlatform.Position.Y) + ropeVector;
-            fallHeight = targetPlatform.Position.Y - 6.75f;
+            fallHeight = targetPlatform.Position.Y - GameGlobals.PlatformHeight;
         }
 
         #endregion // Public members

@@ -31,7 +31,7 @@ namespace AvatAAAH.Logic.Stage
 
         public float JumpPoint
         {
-            get { return position.X + width * 0.5f - 0.25f; }
+            get { return position.X + width * 0.5f - GameGlobals.JumpPointDistanceToBorder; }
         }
 
         public float Left
@@ -52,11 +52,11 @@ namespace AvatAAAH.Logic.Stage
         public LandLevels LandLevel(float positionX)
         {
             float offset = Math.Abs(positionX - position.X);
-            if (offset >= width * 0.5f - 0.15f)
+            if (offset >= width * 0.5f - GameGlobals.Land_PoorBorderDistance)
                 return LandLevels.Poor;
-            if (offset <= 0.175f)
+            if (offset <= GameGlobals.Land_PerfectDistance)
                 return LandLevels.Perfect;
-            if (offset <= 0.5f)
+            if (offset <= GameGlobals.Land_GoodDistance)
                 return LandLevels.Good;
             return LandLevels.Ok;
         }

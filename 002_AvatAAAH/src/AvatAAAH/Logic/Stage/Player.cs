@@ -99,19 +99,19 @@ namespace AvatAAAH.Logic.Stage
       {
         case PlayerStates.Reappearing:
           reappearTime += stage.Timer.LastInterval;
-          if ( reappearTime >= 500 )
+          if ( reappearTime >= GameGlobals.PlayerReappearTime )
             reappearTime = 0;
           else
             break;
           break;
         case PlayerStates.WalkingToBorder:
-          position.X = GameMath.Approximate( position.X, stage.JumpManager.StartPlatform.JumpPoint, 0.05f );
+          position.X = GameMath.Approximate( position.X, stage.JumpManager.StartPlatform.JumpPoint, GameGlobals.PlayerApproachBorderSpeed );
           if ( position.X == stage.JumpManager.StartPlatform.JumpPoint )
             ReachedBorder();
           break;
         case PlayerStates.LaunchingRope:
           launchRopeTime += stage.Timer.LastInterval;
-          if ( launchRopeTime >= 500 )
+          if ( launchRopeTime >= GameGlobals.PlayerLaunchRopeTime )
           {
             launchRopeTime = 0;
             ConnectRope();
@@ -135,7 +135,7 @@ namespace AvatAAAH.Logic.Stage
           break;
 
         case PlayerStates.Splat:
-          acceleration = new Vector2( 0, -2.5f );
+          acceleration = new Vector2( 0, -GameGlobals.SplatGravity );
           lastPosition = position;
           speed += acceleration * stage.Timer.LastIntervalSeconds;
           position += speed * stage.Timer.LastIntervalSeconds;
@@ -156,7 +156,7 @@ namespace AvatAAAH.Logic.Stage
 
     protected virtual void UpdateAir()
     {
-      acceleration.X += airAdjust * 7;
+      acceleration.X += airAdjust * GameGlobals.PlayerAirCorrectionSpeed;
       acceleration += new Vector2( 0, -stage.JumpManager.GravityFactor );
       acceleration += new Vector2( stage.JumpManager.WindFactor, 0 );
 
@@ -233,13 +233,13 @@ namespace AvatAAAH.Logic.Stage
 
       if ( GameMath.Between( Math.Min( lastPosition.Y, position.Y ), Math.Max( lastPosition.Y, position.Y ), stage.JumpManager.TargetPlatform.Position.Y ) )
       { // check for collision
-        float handR = ( stage.JumpManager.TargetPlatform.Position.Y - position.Y ) / ( lastPosition.Y - position.Y );
+        float crossingFraction = ( stage.JumpManager.TargetPlatform.Position.Y - position.Y ) / ( lastPosition.Y - position.Y );
         
-        float xAtLevel = GameMath.Interpolate( position.X, lastPosition.X, handR );
+        float xAtLevel = GameMath.Interpolate( position.X, lastPosition.X, crossingFraction );
 
         if ( GameMath.Between( stage.JumpManager.TargetPlatform.Left, stage.JumpManager.TargetPlatform.Right, xAtLevel ) )
         {
-          position = Vector2.Lerp( position, lastPosition, handR );
+          position = Vector2.Lerp( position, lastPosition, crossingFraction );
 
           Land( stage.JumpManager.TargetPlatform );
           return;
