@@ -55,7 +55,7 @@ namespace AvatAAAH.Logic.Mode.Multiplayer {
             }
             scoreManager = new ScoreManager(scoresIds);
             foreach (uint id in scoresIds) {
-                scoreManager.Scores[id].SetScore(5);
+                scoreManager.Scores[id].SetScore(GameGlobals.MultiplayerInitialScore);
             }
             StageLoader.Instance.StageParameters = sp;
         }
@@ -90,7 +90,7 @@ namespace AvatAAAH.Logic.Mode.Multiplayer {
             foreach (KeyValuePair<short, int> score in obj) {
                 ScoreManager.ScoreData sd;
                 if (scoreManager.Scores.TryGetValue((uint)score.Key, out sd)) {
-                    sd.SetScore((long)score.Value);
+                    sd.SetScore(score.Value);
                 }
             }
             EndStage();
@@ -100,7 +100,7 @@ namespace AvatAAAH.Logic.Mode.Multiplayer {
             foreach (KeyValuePair<short, int> score in obj) {
                 ScoreManager.ScoreData sd;
                 if (scoreManager.Scores.TryGetValue((uint)score.Key, out sd)) {
-                    sd.SetScore((long)score.Value);
+                    sd.SetScore(score.Value);
                 }
             }
             if (OnScoresChanged != null) {
@@ -133,7 +133,7 @@ namespace AvatAAAH.Logic.Mode.Multiplayer {
                         LandLevels pl = Stage.JumpManager.GetPlayerLandLevel(p.Selection.Id);
                         if (pl == maxLevel) {
                             scoreManager.Scores[(uint)p.Selection.Id].AddScore(points);
-                            if (scoreManager.GetScore((uint)p.Selection.Id) >= 10) {
+                            if (scoreManager.GetScore((uint)p.Selection.Id) >= GameGlobals.MultiplayerTargetScore) {
                                 over = true;
                             }
                         } else if (pl == minLevel) {

@@ -456,9 +456,9 @@ namespace AvatAAAH.Logic.Mode.Multiplayer
 
             this.randSeed = randSeed;
 
-            foreach (int number in playersToRemove)
+            foreach (int playerId in playersToRemove)
             {
-                var player = Stage.GetPlayerById(number);
+                var player = Stage.GetPlayerById(playerId);
                 if (player != null)
                     Stage.RemovePlayer(player);
             }
@@ -746,15 +746,15 @@ namespace AvatAAAH.Logic.Mode.Multiplayer
             public PlayerSelection Selection { get; set; }
         }
 
-        public INetworkGamer GetGamerFor(PlayerSelection cs)
+        public INetworkGamer GetGamerFor(PlayerSelection selection)
         {
-            LocalPlayerSelection lps = cs as LocalPlayerSelection;
+            LocalPlayerSelection lps = selection as LocalPlayerSelection;
             if (lps != null)
             {
                 return GetLocalGamer(lps.PlayerIndex);
             }
 
-            NetworkPlayerSelection nps = cs as NetworkPlayerSelection;
+            NetworkPlayerSelection nps = selection as NetworkPlayerSelection;
             if (nps != null)
             {
                 return nps.Gamer;

@@ -34,7 +34,7 @@ namespace AvatAAAH.Logic.Mode.Multiplayer
         {
             var sfp = new StageFinishedPacket();
 
-            int count = (int)multiplayer.PacketReader.ReadByte();
+            int count = multiplayer.PacketReader.ReadByte();
             sfp.scores = new List<KeyValuePair<short, int>>(count);
             for (int i = 0; i < count; ++i)
             {

@@ -16,7 +16,7 @@ namespace AvatAAAH.Logic.Mode.SinglePlayer {
     int scoreCombo = 1;
 
     protected SinglePlayerPersistentGameData persistentData;
-    int lives = 3;
+    int lives = GameGlobals.SinglePlayerLives;
     int extraLivesObtained = 0;
     int nextLiveScore = GameGlobals.SinglePlayerNextLiveScore(0);
     public int ScoreCombo {
@@ -44,7 +44,7 @@ namespace AvatAAAH.Logic.Mode.SinglePlayer {
 
     public override void PrepareNextStage() {
       StageParameters stageParameters = new StageParameters(false);
-      stageParameters.AddSelection(new LocalPlayerSelection(persistentData.Setup.PlayerIndex, (short)(int)persistentData.Setup.PlayerIndex, 0));
+      stageParameters.AddSelection(new LocalPlayerSelection(persistentData.Setup.PlayerIndex, (short)persistentData.Setup.PlayerIndex, 0));
       StageLoader.Instance.StageParameters = stageParameters;
     }
 
@@ -79,7 +79,7 @@ namespace AvatAAAH.Logic.Mode.SinglePlayer {
       int score = GameGlobals.LandScore(land) * scoreCombo;
       scoreManager.AddScore(score);
 
-      while (extraLivesObtained < 10 && scoreManager.Score > nextLiveScore) {
+      while (extraLivesObtained < GameGlobals.MaxExtraLives && scoreManager.Score > nextLiveScore) {
         lives++;
         nextLiveScore = GameGlobals.SinglePlayerNextLiveScore(++extraLivesObtained);
       }
@@ -88,8 +88,8 @@ namespace AvatAAAH.Logic.Mode.SinglePlayer {
         scoreCombo++;
       }
 
-      if (Stage.JumpManager.CurrentWorld == 29 &&
-          Stage.JumpManager.JumpIndex == 4) {
+      if (Stage.JumpManager.CurrentWorld == GameGlobals.SinglePlayerWorldCount - 1 &&
+          Stage.JumpManager.JumpIndex == GameGlobals.JumpsPerWorld - 1) {
         this.EndStage();
         return;
       }
