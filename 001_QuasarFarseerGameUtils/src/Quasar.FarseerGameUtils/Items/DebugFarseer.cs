@@ -99,9 +99,9 @@ namespace Quasar.FarseerGameUtils.Items {
                         case ShapeType.Circle:
                             CircleShape circle = f.Shape as CircleShape;
                             for (int i = 0; i < 16; i++) {
-                                Vector2 v1 = (Vector2) GameMath.VectorFromAngle((float) Math.PI/8*i, circle.Radius);
+                                Vector2 v1 = GameMath.VectorFromAngle((float) Math.PI/8*i, circle.Radius);
                                 v1 = MathUtils.Multiply(ref t, ref v1);
-                                Vector2 v2 = (Vector2) GameMath.VectorFromAngle((float) Math.PI/8*(i + 1), circle.Radius);
+                                Vector2 v2 = GameMath.VectorFromAngle((float) Math.PI/8*(i + 1), circle.Radius);
                                 v2 = MathUtils.Multiply(ref t, ref v2);
 
                                 Vector4 color =

@@ -27,7 +27,7 @@ namespace AvatAAAH.Items.Game
     internal class PlayerItem : RenderItem
     {
 
-        private const float ROPE_WIDTH = 0.25f;
+        private const float ROPE_ROTATION_LERP = 0.25f;
         private const float PLAYER_HEIGTH = 2.16f;
 
         private Player player;
@@ -490,13 +490,13 @@ namespace AvatAAAH.Items.Game
 
                 if (player.State == Player.PlayerStates.LaunchingRope)
                 {
-                    ropeMesh.Alpha = (player.LaunchRopeTime * 1f) / 500f;
+                    ropeMesh.Alpha = (player.LaunchRopeTime * 1f) / GameGlobals.PlayerLaunchRopeTime;
                 }
                 else
                 {
                     ropeMesh.Alpha = 1f;
                     playerItem.Transform.Rotation = Quaternion.Lerp(playerItem.Transform.Rotation, rot,
-                        ROPE_WIDTH);
+                        ROPE_ROTATION_LERP);
                 }
             }
             else

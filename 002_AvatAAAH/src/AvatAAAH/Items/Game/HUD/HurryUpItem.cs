@@ -1,6 +1,7 @@
 using Quasar;
 using Quasar.Meshes.Text;
 using Microsoft.Xna.Framework;
+using AvatAAAH.Logic;
 using AvatAAAH.Logic.Stage;
 using Quasar.GameUtils.Template;
 using Quasar.Language;
@@ -28,7 +29,7 @@ namespace AvatAAAH.Items.Game.HUD {
             bool wasVisible = Visible;
             Visible = false;
             if (stage.JumpManager.JumpState == JumpManager.JumpStates.Jumping) {
-                int timeUntil = 18000 - (int)stage.Timer.TimeSince(stage.JumpManager.StateChangeTime);
+                int timeUntil = GameGlobals.ForcedJumpTime - (int)stage.Timer.TimeSince(stage.JumpManager.StateChangeTime);
                 if (timeUntil <= 5000) {
                     bool onRope = false;
                     foreach (Player player in stage.Players) {
