@@ -11,7 +11,7 @@ using AvatAAAH.Logic.Mode.Multiplayer;
 using AvatAAAH.Logic.Stage;
 
 namespace AvatAAAH.Tests {
-    // Issue 6: local multiplayer from the main menu (player select, the match, winner and podium, trial stop),
+    // Local multiplayer from the main menu (player select, the match, winner and podium, trial stop),
     // then the scoring rules of MultiplayerGameData on a stage.
     public class LocalMultiplayerTests {
         static string Pad(int i) { return i == 0 ? "" : "P" + (i + 1) + " "; }

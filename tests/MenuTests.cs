@@ -10,7 +10,7 @@ using AvatAAAH.Sections;
 using Xunit;
 
 namespace AvatAAAH.Tests {
-    // Issue 4: start, menus, extras, settings, high scores, unlock and exit, from the program's start.
+    // Start, menus, extras, settings, high scores, unlock and exit, from the program's start.
     public class MenuTests {
         // A run as the program starts one: the score manager (one per process) reads this run's storage.
         static GameRun NewRun(string storage = null) {
